@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Data.SqlClient;
+
+namespace MiVBCommon.BulkInsert
+{
+    /// <summary>
+    /// Bulk copies rows on the context's own connection, joining the current EF transaction when
+    /// there is one.
+    /// </summary>
+    class Loader
+    {
+        private readonly DbContext context;
+
+        public Loader(DbContext context)
+        {
+            this.context = context;
+        }
+
+        public int BatchSize { get; set; }
+
+        public void Load<T>(IEnumerable<T> items, ItemMapper<T> mapper, SqlBulkCopyOptions options = SqlBulkCopyOptions.Default)
+        {
+            var sqlConn = (SqlConnection)context.Database.Connection;
+            // With no transaction open this is null, and SqlBulkCopy then runs without one.
+            var transaction = (SqlTransaction)context.Database.CurrentTransaction?.UnderlyingTransaction;
+
+            using (var reader = new EnumerableItemReader<T>(items, mapper))
+            using (var bulkCopy = new SqlBulkCopy(sqlConn, options, transaction))
+            {
+                // Five minutes, well above the 30-second default, to allow for large loads.
+                bulkCopy.BulkCopyTimeout = 300;
+                bulkCopy.DestinationTableName = mapper.TableName;
+                foreach (var columnName in mapper.GetColumnNames())
+                {
+                    // Columns map by name, so the table's column order does not matter.
+                    bulkCopy.ColumnMappings.Add(columnName, columnName);
+                }
+                // At zero or below the default is kept and all rows go to the server in one batch.
+                if (BatchSize > 0)
+                    bulkCopy.BatchSize = BatchSize;
+                bulkCopy.WriteToServer(reader);
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiVBCommon.ConfigData.MiXML {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+    public delegate void VersionsCompletedEventHandler(object sender, VersionsCompletedEventArgs e);
+}

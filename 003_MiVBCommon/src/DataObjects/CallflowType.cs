@@ -1,0 +1,11 @@
+namespace MiVBCommon.DataObjects
+{
+    /// <summary>
+    /// Two kinds of call-flow target.
+    /// </summary>
+    public enum CallflowType
+    {
+        LineGroup,
+        Mailbox
+    }
+}
