@@ -1,7 +1,6 @@
 using AgentPluginCommon;
 using MiVBCommon.ConfigData;
 using MiVBCommon.DataObjects;
-using MiVBCommon.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using AgentPluginCommon.Utilities;
 using MiVBCommon.ConfigData;
 using MiVBCommon.ConfigData.DataObjects;
 using MiVBCommon.DataObjects;
-using MiVBCommon.Exceptions;
 
 namespace MiVBCommon
 {

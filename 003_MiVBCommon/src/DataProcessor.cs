@@ -5,7 +5,6 @@ using MIVBCommon.BulkInsert;
 using MiVBCommon.ConfigData;
 using MiVBCommon.DataObjects;
 using MiVBCommon.DataObjects.MiTAI;
-using MiVBCommon.Export;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -8,7 +8,6 @@ using AgentPluginCommon.Utilities;
 
 
 
-using AgentPluginCommon.Logging;
 using AgentPluginCommon;
 using MiVBCommon.DataObjects;
 using MiVBCommon.ConfigData;
@@ -16,6 +15,8 @@ using MiVBCommon.ConfigData.DataObjects;
 using MiTaiSdk;
 using MiTaiSdk.DataObjects;
 using MiVBCommon.DataObjects.MiTAI;
+using CallEvent = MiVBCommon.DataObjects.MiTAI.CallEvent;
+using Device = MiVBCommon.DataObjects.MiTAI.Device;
 
 namespace MiVBCommon
 {

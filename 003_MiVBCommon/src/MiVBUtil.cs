@@ -463,7 +463,7 @@ namespace MiVBCommon
             return 0;
         }
 
-        public static TransferType GetTransferType(string transferCode)
+        public static TransferType GetTransferType(this string transferCode)
         {
             if (string.IsNullOrWhiteSpace(transferCode))
             {
@@ -489,7 +489,7 @@ namespace MiVBCommon
             }
         }
 
-        public static CallCompletionStatusType GetCallCompletionStatus(string smdrCompletionStatus)
+        public static CallCompletionStatusType GetCallCompletionStatus(this string smdrCompletionStatus)
         {
             var completionStatus = !string.IsNullOrEmpty(smdrCompletionStatus) ? smdrCompletionStatus[0] : '?';
 
@@ -535,7 +535,7 @@ namespace MiVBCommon
 
             return SegmentType.Unknown;
         }
-        public static bool IsCallACDEvent(ACDEventType eventType)
+        public static bool IsCallACDEvent(this ACDEventType eventType)
         {
             switch (eventType)
             {
@@ -569,7 +569,7 @@ namespace MiVBCommon
                                     ParticipantType.Station };
         }
 
-        public static bool IsPathParticipant(ParticipantType participantType)
+        public static bool IsPathParticipant(this ParticipantType participantType)
         {
             return PathParticipantTypes().Contains(participantType);
         }
@@ -579,7 +579,7 @@ namespace MiVBCommon
             return new List<ParticipantType>() { ParticipantType.Path, ParticipantType.ExpressGroup };
         }
 
-        public static bool IsGroupParticipant(ParticipantType participantType)
+        public static bool IsGroupParticipant(this ParticipantType participantType)
         {
             return GroupParticipantTypes().Contains(participantType);
         }
@@ -696,12 +696,12 @@ namespace MiVBCommon
             return (input.HasValue && input.Value >= MinAllowedDate && input.Value <= MaxAllowedDate) ? input.Value : defaultDateTime;
         }
 
-        public static UtcDateTime Universalize<T>(T source, Func<T, DateTime> selector)
+        public static UtcDateTime Universalize<T>(this T source, Func<T, DateTime> selector)
         {
             return Universalize(selector.Invoke(source));
         }
 
-        public static UtcDateTime Universalize(DateTime source)
+        public static UtcDateTime Universalize(this DateTime source)
         {
             return new UtcDateTime(source.AsUtcKind());
         }

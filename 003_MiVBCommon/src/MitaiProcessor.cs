@@ -61,7 +61,7 @@ namespace MiVBCommon
         public static bool ProcessParticipant(Call call, CallEvent callEvent, ParticipantInfo participantInfo, Device device)
         {
             // First prepare the tracked objects
-            var participant = call.CreateOrUpdateParticipant(participantInfo);
+            var participant = CallHelper.CreateOrUpdateParticipant(call, participantInfo);
 
             if (MiTaiCallHelper.ShouldProcessEvent(participant, callEvent))
             {
@@ -134,7 +134,7 @@ namespace MiVBCommon
         {
             var segment = CallHelper.CreateCallSegment(segId, startTime, endTime, segType);
             // Check to see if we should update an existing one or just take this one
-            return session.CreateOrUpdateSegment(startTime, endTime, segType, segment);
+            return CallHelper.CreateOrUpdateSegment(session, startTime, endTime, segType, segment);
         }
 
         public static Direction? GetSessionDirection(Participant participant, Device device)

@@ -1,4 +1,5 @@
 using AgentPluginCommon;
+using AgentPluginCommon.Utilities;
 using AgentCommon;
 using MiVBCommon.ConfigData;
 using MiVBCommon.ConfigData.DataObjects;
@@ -284,7 +285,7 @@ namespace MiVBCommon
 
     public static void UpdateLastSession(Call call, Session session, SMDREvent smdrEvent, Direction direction, bool closeLastSession)
     {
-      Session lastSession = GetLastOpenSession(call, session.SessionId, direction);
+      Session lastSession = GetLastOpenSession(call, session.SessionId, direction, null);
       if (lastSession != null)
       {
         // Only ring group sessions have their end reason recomputed when the next session starts.

@@ -70,7 +70,7 @@ namespace SMDRProcessor
             // Update the system config to reflect the server name
             logger.InfoFormat("Updating System Config to {0}", Environment.MachineName);
 
-            var sysConfig = smdrDb.GetRecord<MiVBCommon.DataObjects.SystemConfig>(SystemConfig.SYS_CONFIG_ID);
+            var sysConfig = smdrDb.GetRecord<MiVBCommon.DataObjects.SystemConfig>(SystemConfig.ConfigId);
 
             if (sysConfig == null)
             {
@@ -208,7 +208,7 @@ namespace SMDRProcessor
         public void InitializeSMDRClients(params DataObjects.ServerAddress[] smdrServerAddresses)
         {
             // When SMDR collection is off, no servers are upserted and no clients created here.
-            if (smdrDb.GetRecord<SystemConfig>(SystemConfig.SYS_CONFIG_ID).DisableSMDREvents)
+            if (smdrDb.GetRecord<SystemConfig>(SystemConfig.ConfigId).DisableSMDREvents)
             {
                 logger.Warn("Skipping initialization of SMDR Clients.  Collection turned off.");
 
@@ -253,7 +253,7 @@ namespace SMDRProcessor
 
         public void InitializeACDClients(params DataObjects.ServerAddress[] acdServerAddresses)
         {
-            if (smdrDb.GetRecord<SystemConfig>(SystemConfig.SYS_CONFIG_ID).DisableACDEvents)
+            if (smdrDb.GetRecord<SystemConfig>(SystemConfig.ConfigId).DisableACDEvents)
             {
                 logger.Warn("Skipping initialization of ACD Clients.  Collection turned off.");
 
@@ -364,42 +364,42 @@ namespace SMDRProcessor
 
                 using (var dbCtx = smdrDb.GetContext())
                 {
-                    systemConfig = dbCtx.Set<SystemConfig>().Find(SystemConfig.SYS_CONFIG_ID);
+                    systemConfig = dbCtx.Set<SystemConfig>().Find(SystemConfig.ConfigId);
                 }
 
                 if (systemConfig != null)
                 {
-                    if (systemConfig.CurrentSMDREventSchema < SMDREvent.CURRENT_SCHEMA_VERSION)
+                    if (systemConfig.CurrentSMDREventSchema < SMDREvent.CurrentSchemaVersion)
                     {
-                        MigrateDataSet<RawSMDREvent, SMDREvent>(systemConfig.CurrentSMDREventSchema, SMDREvent.CURRENT_SCHEMA_VERSION, token,
-                            r => r.SMDREvent == null || r.SMDREvent.SchemaVersion < SMDREvent.CURRENT_SCHEMA_VERSION,
+                        MigrateDataSet<RawSMDREvent, SMDREvent>(systemConfig.CurrentSMDREventSchema, SMDREvent.CurrentSchemaVersion, token,
+                            r => r.SMDREvent == null || r.SMDREvent.SchemaVersion < SMDREvent.CurrentSchemaVersion,
                             (r) => true,
                             (r) => new SMDREvent(r),
                             (c, v) => c.CurrentSMDREventSchema = v);
                     }
 
-                    if (systemConfig.CurrentACDEventSchema < ACDEvent.CURRENT_SCHEMA_VERSION)
+                    if (systemConfig.CurrentACDEventSchema < ACDEvent.CurrentSchemaVersion)
                     {
-                        MigrateDataSet<RawACDEvent, ACDEvent>(systemConfig.CurrentACDEventSchema, ACDEvent.CURRENT_SCHEMA_VERSION, token,
-                            r => r.EventType == null && (r.ACDEvent == null || r.ACDEvent.SchemaVersion < ACDEvent.CURRENT_SCHEMA_VERSION),
+                        MigrateDataSet<RawACDEvent, ACDEvent>(systemConfig.CurrentACDEventSchema, ACDEvent.CurrentSchemaVersion, token,
+                            r => r.EventType == null && (r.ACDEvent == null || r.ACDEvent.SchemaVersion < ACDEvent.CurrentSchemaVersion),
                             r => ACDEventBase.IsACDEvent(r),
                             (r) => new ACDEvent(r),
                             (c, v) => c.CurrentACDEventSchema = v);
                     }
 
-                    if (systemConfig.CurrentPathReportEventSchema < PathReportEvent.CURRENT_SCHEMA_VERSION)
+                    if (systemConfig.CurrentPathReportEventSchema < PathReportEvent.CurrentSchemaVersion)
                     {
-                        MigrateDataSet<RawACDEvent, PathReportEvent>(systemConfig.CurrentPathReportEventSchema, PathReportEvent.CURRENT_SCHEMA_VERSION, token,
-                            r => r.EventType == ACDEventType.Path && (r.PathReportEvent == null || r.PathReportEvent.SchemaVersion < PathReportEvent.CURRENT_SCHEMA_VERSION),
+                        MigrateDataSet<RawACDEvent, PathReportEvent>(systemConfig.CurrentPathReportEventSchema, PathReportEvent.CurrentSchemaVersion, token,
+                            r => r.EventType == ACDEventType.PathReport && (r.PathReportEvent == null || r.PathReportEvent.SchemaVersion < PathReportEvent.CurrentSchemaVersion),
                             r => ACDEventBase.IsACDEvent(r),
                             (r) => new PathReportEvent(r),
                             (c, v) => c.CurrentPathReportEventSchema = v);
                     }
 
-                    if (systemConfig.CurrentGroupReportEventSchema < GroupReportEvent.CURRENT_SCHEMA_VERSION)
+                    if (systemConfig.CurrentGroupReportEventSchema < GroupReportEvent.CurrentSchemaVersion)
                     {
-                        MigrateDataSet<RawACDEvent, GroupReportEvent>(systemConfig.CurrentGroupReportEventSchema, GroupReportEvent.CURRENT_SCHEMA_VERSION, token,
-                        r => r.EventType == ACDEventType.Group && (r.GroupReportEvent == null || r.GroupReportEvent.SchemaVersion < GroupReportEvent.CURRENT_SCHEMA_VERSION),
+                        MigrateDataSet<RawACDEvent, GroupReportEvent>(systemConfig.CurrentGroupReportEventSchema, GroupReportEvent.CurrentSchemaVersion, token,
+                        r => r.EventType == ACDEventType.GroupReport && (r.GroupReportEvent == null || r.GroupReportEvent.SchemaVersion < GroupReportEvent.CurrentSchemaVersion),
                         r => ACDEventBase.IsACDEvent(r),
                         (r) => new GroupReportEvent(r),
                         (c, v) => c.CurrentGroupReportEventSchema = v);
@@ -509,7 +509,7 @@ namespace SMDRProcessor
                 // Update the Schema Version
                 using (var dbCtx = smdrDb.GetContext())
                 {
-                    var config = smdrDb.GetRecord<SystemConfig>(dbCtx, SystemConfig.SYS_CONFIG_ID);
+                    var config = smdrDb.GetRecord<SystemConfig>(dbCtx, SystemConfig.ConfigId);
                     updateSystemSchema(config, schemaVersion);
                     dbCtx.SaveChanges();
                 }
@@ -602,7 +602,7 @@ namespace SMDRProcessor
         {
             try
             {
-                var sysConfig = smdrDb.GetRecord<SystemConfig>(SystemConfig.SYS_CONFIG_ID);
+                var sysConfig = smdrDb.GetRecord<SystemConfig>(SystemConfig.ConfigId);
 
                 if (sysConfig != null)
                 {
@@ -705,11 +705,11 @@ namespace SMDRProcessor
 
                 switch (eventType)
                 {
-                    case ACDEventType.Group:
+                    case ACDEventType.GroupReport:
                         eventValidType = eventType;
                         break;
 
-                    case ACDEventType.Path:
+                    case ACDEventType.PathReport:
                         eventValidType = eventType;
                         break;
                 }
@@ -717,7 +717,7 @@ namespace SMDRProcessor
                 // Heartbeats are never stored as events; they only refresh the server's offset and
                 // ACD heartbeat time, and are handled before the offset check so they are never
                 // cached themselves.
-                if (isACDEvent && eventType == ACDEventType.Heartbeat)
+                if (isACDEvent && eventType == ACDEventType.KeepAlive)
                 {
                     // Process Heartbeat
                     var server = smdrDb.GetRecord<Server>(serverAddress);
@@ -786,11 +786,11 @@ namespace SMDRProcessor
                         {
                             switch (eventType)
                             {
-                                case ACDEventType.Group:
+                                case ACDEventType.GroupReport:
                                     var groupEvent = new GroupReportEvent(rawEvent);
                                     smdrDb.InsertRecord(dbCtx, groupEvent);
                                     break;
-                                case ACDEventType.Path:
+                                case ACDEventType.PathReport:
                                     var pathEvent = new PathReportEvent(rawEvent);
                                     smdrDb.InsertRecord(dbCtx, pathEvent);
                                     break;

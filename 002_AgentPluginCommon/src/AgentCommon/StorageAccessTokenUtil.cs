@@ -33,7 +33,7 @@ namespace AgentCommon
       return value;
     }
 
-    private static object GetRegistryValue(string valueName)
+    internal static object GetRegistryValue(string valueName)
     {
       // Returns null when the key or value is missing, which lets the callers fall back to
       // defaults.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks.Dataflow;
 using AgentPluginCommon.DataObjects;
-using AgentPluginCommon.DataObjects.ComponentData;
 using AgentPluginCommon.DataTransformers;
 
 namespace AgentPluginCommon.TestSupport

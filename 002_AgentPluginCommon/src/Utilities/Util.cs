@@ -565,7 +565,7 @@ namespace AgentPluginCommon.Utilities
         /// <summary>
         /// A null or empty filter list passes everything. Stops at the first predicate that fails.
         /// </summary>
-        public static bool FiltersPass(DataElement detail, IEnumerable<Predicate<DataElement>> filters)
+        public static bool FiltersPass(this DataElement detail, IEnumerable<Predicate<DataElement>> filters)
         {
             if (filters == null) return true;
             foreach (var filter in filters)
@@ -578,7 +578,7 @@ namespace AgentPluginCommon.Utilities
         /// <summary>
         /// The first dims entry whose index matches wins. ArgumentException if there is none.
         /// </summary>
-        public static FilterDefinition GetFilterDefinition(DataDimensionFilter filter, Tuple<int, DataDimension>[] dims)
+        public static FilterDefinition GetFilterDefinition(this DataDimensionFilter filter, Tuple<int, DataDimension>[] dims)
         {
             var tuple = dims.FirstOrDefault(d => d.Item1 == filter.DimensionIndex);
             if(tuple == null)
@@ -592,7 +592,7 @@ namespace AgentPluginCommon.Utilities
         /// <summary>
         /// Linear scan; first match wins, and the result is null when nothing matches.
         /// </summary>
-        public static DataFact GetFact(Tuple<int, DataFact>[] facts, int factIndex)
+        public static DataFact GetFact(this Tuple<int, DataFact>[] facts, int factIndex)
         {
             foreach (var t in facts)
             {
@@ -699,7 +699,7 @@ namespace AgentPluginCommon.Utilities
         /// Rejects repeated fall-back times and skipped spring-forward times. A null array is false
         /// and an empty array is true.
         /// </summary>
-        public static bool TimeIsValid(TimeZoneInfo tzinfo, params DateTime[] dateTimes)
+        public static bool TimeIsValid(this TimeZoneInfo tzinfo, params DateTime[] dateTimes)
         {
             if (dateTimes == null) return false;
 

@@ -18,4 +18,9 @@ namespace MiVBCommon.ConfigData
         /// </summary>
         string[] StoragePath { get; }
     }
+
+    /// <summary>
+    /// A configuration object of type T, compared with others of its type.
+    /// </summary>
+    public interface IConfigDataObject<T> : IConfigDataObject { }
 }

@@ -1,4 +1,3 @@
-using MiVBCommon.TimeZones;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -53,7 +52,7 @@ namespace MiVBCommon.DataObjects
         }
 
         public ACDEvent(string line)
-            : this (new RawACDEvent(line))
+            : this (new RawACDEvent(line, null))
         {
         }
 

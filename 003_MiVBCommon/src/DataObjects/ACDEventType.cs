@@ -30,6 +30,10 @@ namespace MiVBCommon.DataObjects
         GroupReport,
         PathReport,
         AnsweredCallFromRemote,
-        RingingEnd
+        RingingEnd,
+        ForcedWrap,
+        Busy,
+        Flow,
+        Clear
     }
 }

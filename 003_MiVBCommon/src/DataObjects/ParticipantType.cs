@@ -31,6 +31,17 @@ namespace MiVBCommon.DataObjects
         IPTrunk,
         LineGroup,
         Line,
-        Mailbox
+        Mailbox,
+        PostAgent,
+        Queue,
+        Ring,
+        Voicemail,
+        Workflow,
+        Supervisor,
+        ExternalCall,
+        SIPCall,
+        DDI,
+        DDIAlias,
+        MonitoringUser
     }
 }

@@ -10,6 +10,11 @@ namespace MiVBCommon.DataObjects
         Ringing,
         Talk,
         Hold,
-        WorkTimer
+        WorkTimer,
+        PrimHandling,
+        SecHandling,
+        Work,
+        External,
+        Business
     }
 }

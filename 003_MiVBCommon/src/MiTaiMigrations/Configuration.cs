@@ -2,6 +2,7 @@ namespace MiVBCommon.MiTaiMigrations
 {
     using System;
     using System.Data.Entity.Migrations;
+    using MiVBCommon.EntityFrameworkPatches;
 
     public sealed class Configuration : DbMigrationsConfiguration<MiTaiDbContext>
     {

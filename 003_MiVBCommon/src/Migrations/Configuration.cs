@@ -1,4 +1,5 @@
 using System.Data.Entity.Migrations;
+using MiVBCommon.EntityFrameworkPatches;
 using System.Data.Entity.Migrations.Sql;
 
 namespace MiVBCommon.Migrations

@@ -1,4 +1,5 @@
 using System.Data.Entity.Migrations;
+using MiVBCommon.EntityFrameworkPatches;
 
 namespace MiVBCommon.TransformMigrations
 {

@@ -1,4 +1,3 @@
-using MiVBCommon.ConfigData.MiTai;
 
 namespace MiVBCommon.ConfigData.DataObjects
 {

@@ -112,7 +112,7 @@ lcZGruDmZccm9IhoHenyZcC4HYe8LK0y+cbIHwVqv62TXAA=
                                         out certificate);
             // Any result other than success throws before sessionId is set or the timer is
             // created.
-            if (response.result != Result1.MmCmdRCSuccess)
+            if (response.result != Result1.MissRCSuccess)
             {
                 throw new InvalidOperationException($"Error logging into {loginRequest.MivbServerAddress}: {response.result} | {response.errorString}");
             }
@@ -186,7 +186,7 @@ lcZGruDmZccm9IhoHenyZcC4HYe8LK0y+cbIHwVqv62TXAA=
             // An exception thrown by Tickle is swallowed by System.Timers.Timer and does not raise
             // SessionDisconnected.
             var response = client.Tickle(sessionId, CommandId());
-            if (response.result != Result1.MmCmdRCSuccess)
+            if (response.result != Result1.MissRCSuccess)
             {
                 RaiseSessionDisconnected(response);
             }

@@ -1,0 +1,44 @@
+using MiVBCommon.DataObjects;
+using Xunit;
+
+namespace Tests
+{
+    public class SMDRParsingTests
+    {
+        [Fact]
+        public void RecordParsesIntoItsFields()
+        {
+            var ev = new SMDREvent(new RawSMDREvent("-03/14 01:30:05p 0000:07:45 T0102   *012                           A 2345    5550100T 2346                 001   6135559876           5550100    \r"));
+
+            Assert.Equal("-", ev.LongCall);
+            Assert.Equal(3, ev.StartDateTime.Month);
+            Assert.Equal(14, ev.StartDateTime.Day);
+            Assert.Equal(13, ev.StartDateTime.Hour);
+            Assert.Equal(7 * 60 + 45, ev.Duration);
+            Assert.Equal("T0102", ev.CallingParty);
+            Assert.True(ev.Attendant);
+            Assert.Equal(12, ev.TimeToAnswer);
+            Assert.Equal("2345", ev.CalledParty);
+            Assert.Equal("T", ev.Transfer);
+            Assert.Equal("2346", ev.ThirdParty);
+            Assert.Equal("6135559876", ev.ANI);
+        }
+
+        [Fact]
+        public void MalformedRecordThrows()
+        {
+            Assert.ThrowsAny<System.Exception>(() => new SMDREvent(new RawSMDREvent(" 13/45 xx:15:42  0000:02:17 2001\r")));
+        }
+
+        [Theory]
+        [InlineData("\u0002" + "74R13024320140115" + "\u0003", ACDEventType.KeepAlive)]
+        [InlineData("\u0002" + "13K0931000010050030108" + "\u0003", ACDEventType.GroupReport)]
+        [InlineData("\u0002" + "14Q0931000020030040312" + "\u0003", ACDEventType.PathReport)]
+        [InlineData("\u0002" + "12A0930150002001000123401 0" + "\u0003", ACDEventType.Login)]
+        public void ACDFramesAreClassifiedByTheirFunctionLetter(string frame, ACDEventType expected)
+        {
+            Assert.True(ACDEventBase.IsACDEvent(frame));
+            Assert.Equal(expected, ACDEventBase.GetEventType(frame));
+        }
+    }
+}
