@@ -42,7 +42,10 @@ namespace MiVBCommon
             // The command timeout is 300 seconds, so long migrations and reports are not cut short
             // by the default timeout.
             Database.CommandTimeout = 300;
-            if (autoMigrate)
+            // SQLite can't run the migrations, so its tables come from the shipped schema script.
+            if (autoMigrate && Database.Connection is System.Data.SQLite.SQLiteConnection)
+                System.Data.Entity.Database.SetInitializer(new SqliteSchemaInitializer<TContext>());
+            else if (autoMigrate)
                 System.Data.Entity.Database.SetInitializer(new MigrateDatabaseToLatestVersion<TContext, TConfig>(true));
         }
 
