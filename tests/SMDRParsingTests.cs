@@ -24,6 +24,17 @@ namespace Tests
             Assert.Equal("6135559876", ev.ANI);
         }
 
+        [Theory]
+        [InlineData("01:30:05p", 13)]
+        [InlineData("12:05:00p", 12)]
+        [InlineData("12:05:00 ", 0)]
+        public void HoursReadOnATwelveHourClock(string time, int hour)
+        {
+            var ev = new SMDREvent(new RawSMDREvent(" 03/14 " + time + " 0000:00:30 2002         2003                      A 2003    \r"));
+
+            Assert.Equal(hour, ev.StartDateTime.Hour);
+        }
+
         [Fact]
         public void MalformedRecordThrows()
         {
