@@ -316,7 +316,8 @@ namespace MiVBCommon
 		
         public static Segment CreateCallSegment(int segId, UtcDateTime startTime, UtcDateTime endTime, SegmentType segmentType)
         {
-            Segment newSegment = new Segment()
+            // Segment(null) gives the segment its own id; the plain constructor would leave it empty.
+            Segment newSegment = new Segment(null)
             {
                 SegmentIndex = segId,
                 SegmentStartTime = startTime.Value,

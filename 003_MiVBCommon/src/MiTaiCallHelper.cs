@@ -189,12 +189,12 @@ namespace MiVBCommon
         if (session.CallType == CallType.External && String.IsNullOrEmpty(session.DNIS))
           session.DNIS = digitsDialed;
 
-        // DigitsDialed and CallerId are only overwritten when they already hold a value. An empty
-        // field stays empty.
+        // DigitsDialed is only overwritten when it already holds a value; CallerId is filled
+        // while it is still empty.
         if (!String.IsNullOrEmpty(session.DigitsDialed))
           session.DigitsDialed = digitsDialed;
 
-        if (!String.IsNullOrEmpty(session.CallerId))
+        if (String.IsNullOrEmpty(session.CallerId))
           session.CallerId = callerId;
       }
     }

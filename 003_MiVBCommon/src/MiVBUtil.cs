@@ -311,7 +311,9 @@ namespace MiVBCommon
             if (SqliteRegex.IsMatch(connectionString))
             {
                 var conn = DbProviderFactories.GetFactory("System.Data.SQLite.EF6").CreateConnection();
-                conn.ConnectionString = connectionString;
+                // Times are stored without their kind, as SQL Server's datetime does, so a value
+                // read back matches the stored one when used as a key or compared.
+                conn.ConnectionString = connectionString + ";DateTimeFormatString=yyyy-MM-dd HH:mm:ss.FFFFFFF";
                 return (TContext)Activator.CreateInstance(typeof(TContext), conn, applyMigration, true);
             }
 

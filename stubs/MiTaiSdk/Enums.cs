@@ -1,25 +1,26 @@
 // Stand-in for the telephony SDK, which can't be had here. It holds only the enum members that
 // the project's code reads; the numeric values are this stand-in's own, not the vendor's.
-// Enums whose members the project never names are left empty.
+// Enums whose members the project never names are left empty. Named members start at 1, so an
+// event left at 0 is of no named type or cause.
 
 namespace MiTaiSdk.DataObjects
 {
     public enum EventType
     {
-        EV_DESTINATION_STAFFED,
+        EV_DESTINATION_STAFFED = 1,
         EV_QUEUED,
     }
 
     public enum NumberType
     {
-        NT_LOCAL_USER,
+        NT_LOCAL_USER = 1,
         NT_PUBLIC_TRUNK,
         NT_LOCAL_PATH,
     }
 
     public enum Cause
     {
-        CT_WORK_TIME,
+        CT_WORK_TIME = 1,
         CAUSE_ABANDONED,
         CAUSE_ACD_DIVERTED,
         CAUSE_ANSWERED,

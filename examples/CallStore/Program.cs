@@ -1,0 +1,91 @@
+// Example for the phone-system library: builds the call store from the collector's SMDR database
+// and from telephony-API events, then prints the calls it reads back. On its first run against a
+// telephony-API database it stores one call's events there (built from SDK event objects) and sets
+// the SMDR cutoff to the start of the current hour, from which on those events are used.
+//   CallStore.exe <SMDR connection> <transform connection> <telephony-API connection>
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using AgentCommon;
+using AgentPluginCommon;
+using AgentPluginCommon.Utilities;
+using MiVBCommon;
+using MiVBCommon.ConfigData;
+using MiVBCommon.DataObjects;
+using Sdk = MiTaiSdk.DataObjects;
+
+namespace CallStore
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            // Warnings and errors only: the store's stages log every query at the lower levels.
+            var trace = new TraceSource("CallStore", SourceLevels.Warning);
+            trace.Listeners.Add(new ConsoleTraceListener());
+            ILog logger = new TraceLogger(trace);
+            var smdrDb = new DatabaseHelper<SMDRDbContext>(args[0]);
+            var transformDb = new DatabaseHelper<TransformDbContext>(args[1]);
+            var mitaiDb = new DatabaseHelper<MiTaiDbContext>(args[2]);
+
+            if (!mitaiDb.GetRecords<MiVBCommon.DataObjects.MiTAI.CallEvent>().Any())
+            {
+                var cutoff = DateTime.UtcNow.RoundToHourFloor();
+                var systemConfig = smdrDb.GetRecord<SystemConfig>(SystemConfig.ConfigId);
+                systemConfig.SMDRCutoffDate = cutoff;
+                smdrDb.UpsertRecord(systemConfig);
+                StoreTelephonyCall(mitaiDb, cutoff.AddMinutes(1));
+            }
+
+            var config = new SnapshotConfigProvider(new IConfigData[0], new DbStorageRepository(smdrDb), logger);
+            var processor = new DataProcessor(config, smdrDb, mitaiDb, transformDb, logger);
+
+            var start = processor.GetEarliestSmdrData(UtcDateTime.Now);
+            var end = new UtcDateTime(DateTime.UtcNow.AddHours(1));
+            Console.WriteLine("SMDR data from {0:u}, telephony-API data from {1:u}", start.Value, processor.GetSMDRCutoffDate()?.Value);
+
+            processor.UpdateTransform(start, end, true, false, CancellationToken.None);
+
+            processor.LoadTransform(start, end, call =>
+            {
+                Console.WriteLine("Call {0}  {1:u} - {2:u}", call.CallId, call.StartTime, call.EndTime);
+                foreach (var participant in call.Participants)
+                {
+                    Console.WriteLine("  {0} {1} {2}", participant.Type, participant.Id, participant.Name);
+                    foreach (var session in participant.Sessions.OrderBy(s => s.StartTime))
+                    {
+                        Console.WriteLine("    session {0:u} - {1:u} {2} {3} caller {4}: {5}", session.StartTime, session.EndTime, session.Direction, session.CallType, session.CallerId,
+                            string.Join(", ", session.Segments.OrderBy(s => s.SegmentIndex).Select(s => s.SegmentType + " " + s.SegmentStartTime.ToString("HH:mm:ss") + "-" + s.SegmentEndTime.ToString("HH:mm:ss"))));
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// An outside caller on a public trunk rings extension 2001, which answers and later hangs
+        /// up, as the telephony API reports it for the monitored extension.
+        /// </summary>
+        static void StoreTelephonyCall(DatabaseHelper<MiTaiDbContext> mitaiDb, DateTime start)
+        {
+            var steps = new[] { (Sdk.Cause.CAUSE_EXTERNAL_ALERTING, 0), (Sdk.Cause.CAUSE_ANSWERED, 12), (Sdk.Cause.CAUSE_DISCONNECTED, 140) };
+            foreach (var (cause, seconds) in steps)
+            {
+                var ev = new Sdk.CallEvent
+                {
+                    Time = start.AddSeconds(seconds),
+                    PbxTime = new DateTimeOffset(start.AddSeconds(seconds)),
+                    CallId = 7,
+                    Cause = cause,
+                    CurrentGlobalCallId = "G-" + start.ToString("yyyyMMddHHmm"),
+                    Devices = new Sdk.Device[]
+                    {
+                        new Sdk.ExternalDevice { Number = new Sdk.Number { Value = "6135550123", NumberType = Sdk.NumberType.NT_PUBLIC_TRUNK }, CallId = 7 },
+                        new Sdk.InternalDevice { Number = new Sdk.Number { Value = "2001", NumberType = Sdk.NumberType.NT_LOCAL_USER }, Name = new Sdk.Name { Value = "Reception" }, CallId = 7 }
+                    }
+                };
+                mitaiDb.InsertRecord(new MiVBCommon.DataObjects.MiTAI.CallEvent("2001", ev));
+            }
+        }
+    }
+}
