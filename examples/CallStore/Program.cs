@@ -2,8 +2,13 @@
 // and from telephony-API events, then prints the calls it reads back. On its first run against a
 // telephony-API database it stores one call's events there (built from SDK event objects) and sets
 // the SMDR cutoff to the start of the current hour, from which on those events are used.
+// Given a configuration gateway, the phone system's address and a login, it first takes a snapshot
+// of the configuration, writes the servers it names into the Servers table, and builds the calls
+// with that configuration.
 //   CallStore.exe <SMDR connection> <transform connection> <telephony-API connection>
+//                 [<gateway URL> <phone system address> <user> <password>]
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -38,7 +43,21 @@ namespace CallStore
                 StoreTelephonyCall(mitaiDb, cutoff.AddMinutes(1));
             }
 
-            var config = new SnapshotConfigProvider(new IConfigData[0], new DbStorageRepository(smdrDb), logger);
+            var sources = new IConfigData[0];
+            if (args.Length > 6)
+            {
+                var connection = new MiVBConnectionInfo { MiVBServer = args[4], MiVBUsername = args[5], MiVBPassword = args[6] };
+                sources = MiVBUtil.GetConfigData(args[3], smdrDb, MiVBUtil.GetMiVBServers(connection, smdrDb), new List<ServerCredentials>(), logger);
+                MiVBUtil.UpdateMiVBServers(smdrDb, (IMiVBConfigConnector)sources[0]).Wait();
+                Console.WriteLine("Servers: {0}", string.Join(", ", smdrDb.GetRecords<Server>().Select(s => s.ServerAddress)));
+            }
+
+            var config = new SnapshotConfigProvider(sources, new DbStorageRepository(smdrDb), logger);
+            if (sources.Any())
+            {
+                config.LoadConfig();
+                Console.WriteLine("Configuration snapshot of {0:u}", config.GetLastUpdate());
+            }
             var processor = new DataProcessor(config, smdrDb, mitaiDb, transformDb, logger);
 
             var start = processor.GetEarliestSmdrData(UtcDateTime.Now);

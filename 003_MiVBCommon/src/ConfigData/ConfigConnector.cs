@@ -1631,11 +1631,11 @@ namespace MiVBCommon.ConfigData
                         "Busy / DND DID",
                         "Busy / DND TIE",
                         "Busy / DND CO",
-                        "Busy / DND Int",
+                        "Busy / DND INT",
                         "No Answer DID",
                         "No Answer TIE",
                         "No Answer CO",
-                        "No Answer Int",
+                        "No Answer INT",
                         "Directory Number",
                         "Comments",
                 });

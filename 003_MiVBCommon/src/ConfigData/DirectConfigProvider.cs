@@ -368,7 +368,8 @@ namespace MiVBCommon.ConfigData
             where TMember : IConfigDataObject<TMember>, new() where TParent : IConfigDataObject<TParent>, new()
         {
             // This is null if reading the member list failed, and then Select throws.
-            List<string> ids = this.GetConfigResults<TMember>().Select(a => a.UniqueId).ToList();
+            // The sources match members on the group's own id, not its "node:id" unique id.
+            List<string> ids = this.GetConfigResults<TMember>().Select(a => a.Id).ToList();
             var results = new List<ICollection<TParent>>();
             foreach (string id in ids)
             {
