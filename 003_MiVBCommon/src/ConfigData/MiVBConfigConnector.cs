@@ -714,7 +714,8 @@ namespace MiVBCommon.ConfigData
             parseCache[cacheTitle] = cachedResult = new List<string[]>();
 
             var columnCount = columnNames.Count;
-            var lines = parseData.Split(new[] { '\n' });
+            // CR LF line ends are taken as LF, so no '\r' stays on a line's last field.
+            var lines = parseData.Replace("\r\n", "\n").Split(new[] { '\n' });
             var parsed = 0;
 
             foreach (var l in lines)
@@ -745,8 +746,7 @@ namespace MiVBCommon.ConfigData
             {
                 for (; parsed < lines.Length; parsed++)
                 {
-                    // Lines are split on '\n' only, so a trailing '\r' stays in the last field. A
-                    // "\r" line is not empty and does not end the table here.
+                    // An empty line ends the table.
                     if (string.IsNullOrEmpty(lines[parsed]) || lines[parsed] == "\n") break;
                     var row = ParseCSV(lines[parsed]);
                     // A row with fewer fields than the header ends the table, which also stops at
