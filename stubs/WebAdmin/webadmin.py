@@ -117,7 +117,9 @@ class Pages(BaseHTTPRequestHandler):
 
     def do_GET(self):
         url = urllib.parse.urlparse(self.path)
-        if url.path == "/esm_startTools.asp" and alive(parents, self.cookies().get("parentsessionid")):
+        if url.path == "/esm_startTools.asp":
+            if not alive(parents, self.cookies().get("parentsessionid")):
+                return self.reply("<script>top.location='/esm_login.asp';</script>")
             session = secrets.token_hex(8)
             sessions[session] = time.time()
             return self.reply('<script>document.cookie="sessionid=%s; path=/";</script>' % session)
