@@ -58,11 +58,17 @@ namespace AgentPluginCommon
                 }
             }
 
+            return await Run(req.transformerName, req.timeZone, req.queryTimeout, new DataForQuerying(req, cancellationToken, helper)).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Runs the transformer by that name over the query's window and filters.
+        /// </summary>
+        protected async Task<JObject> Run(string transformerName, string timeZone, int queryTimeout, DataForQuerying dfq)
+        {
             logger.Debug("Setting up data retrieval");
 
-            var dataTransformer = CreateTransformer(req.transformerName, req.timeZone, req.queryTimeout);
-
-            var dfq = new DataForQuerying(req, cancellationToken, helper);
+            var dataTransformer = CreateTransformer(transformerName, timeZone, queryTimeout);
 
             Func<Task> cleanupTransformer;
             // The transformer must be linked to the collector before the retrievers start, or the
@@ -82,8 +88,6 @@ namespace AgentPluginCommon
 
             logger.Debug("Data retrieved...writing result");
 
-            // The result is built from dataBuilder as it stands when cleanup returns; the
-            // collector's completion is not awaited here.
             return ComposeJsonResult(dfq);
         }
 
@@ -182,10 +186,10 @@ namespace AgentPluginCommon
             cleanup = () =>
             {
                 transformer.Cleanup();
-                // Collector errors are only logged once it finishes; they are never rethrown to
+                // Waits for the collector to take every element, so the result is built only once
+                // it has finished. Collector errors are only logged; they are never rethrown to
                 // the caller.
-                collector.Completion.ContinueWith(LogErrors, TaskScheduler.Default);
-                return Task.FromResult(true);
+                return collector.Completion.ContinueWith(LogErrors, TaskScheduler.Default);
             };
         }
 

@@ -159,7 +159,7 @@ namespace AgentPluginCommon {
 		}
 
 		public int CompareTo(object obj) {
-			return ((LocalDateTime) obj).Value.CompareTo(Value);
+			return Value.CompareTo(((LocalDateTime) obj).Value);
 		}
 
 		public override int GetHashCode() {
@@ -249,7 +249,7 @@ namespace AgentPluginCommon {
 		}
 
 		public int CompareTo(object obj) {
-			return ((TimeZoneDateTime) obj).Value.CompareTo(Value);
+			return Value.CompareTo(((TimeZoneDateTime) obj).Value);
 		}
 
 		public override int GetHashCode() {
@@ -337,7 +337,7 @@ namespace AgentPluginCommon {
 		}
 
 		public int CompareTo(object obj) {
-			return ((UtcDateTime) obj).Value.CompareTo(Value);
+			return Value.CompareTo(((UtcDateTime) obj).Value);
 		}
 
 		public override int GetHashCode() {

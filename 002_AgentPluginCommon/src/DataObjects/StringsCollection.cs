@@ -44,9 +44,8 @@ namespace AgentPluginCommon.DataObjects
     }
 
     /// <summary>
-    /// Compares members by reference, so two collections are equal only if each position holds the
-    /// same shared instance. The hash is computed once in the constructor, so the array must not
-    /// change afterwards.
+    /// Compares members by content, position by position. The hash is computed once in the
+    /// constructor, so the array must not change afterwards.
     /// </summary>
     class StringsCollection : IEquatable<StringsCollection>
     {
@@ -83,7 +82,7 @@ namespace AgentPluginCommon.DataObjects
             if (other.strings.Length != strings.Length) return false;
             for(int i = 0; i < strings.Length; i++)
             {
-                if (!ReferenceEquals(strings[i],other.strings[i])) return false;
+                if (!Equals(strings[i],other.strings[i])) return false;
             }
             return true;
         }
