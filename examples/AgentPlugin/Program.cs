@@ -60,7 +60,7 @@ namespace AgentPlugin
         static string Json(string request) => "<parameters><command>" + System.Security.SecurityElement.Escape(request) + "</command></parameters>";
 
         /// <summary>A few calls over the last three days, once.</summary>
-        static void Fill(string connection)
+        public static void Fill(string connection)
         {
             using (var db = new SQLiteConnection(connection).OpenAndReturn())
             using (var command = db.CreateCommand())

@@ -9,6 +9,7 @@ if [ ! -f cert.pem ]; then
 	openssl req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 3650 -subj "/CN=localhost" \
 		-addext "subjectAltName=DNS:localhost,IP:127.0.0.1" 2>/dev/null
 fi
-cp cert.pem /usr/local/share/ca-certificates/backend-stand-in.crt
+# Named by fingerprint, so the certificates of several clones on one machine stay trusted side by side.
+cp cert.pem /usr/local/share/ca-certificates/backend-stand-in-$(openssl x509 -in cert.pem -noout -fingerprint -sha1 | tr -dc 0-9A-F | head -c 16).crt
 update-ca-certificates >/dev/null 2>&1
 cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
