@@ -22,10 +22,10 @@ namespace Tests
     /// </summary>
     public class ConfigTests : IDisposable
     {
-        const string Gateway = "http://127.0.0.1:18000";
-        static readonly string DataFile = Path.GetFullPath("gateway-test.json");
-        static readonly string Original = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gateway.json"));
-        static readonly Lazy<bool> Started = new Lazy<bool>(() =>
+        internal const string Gateway = "http://127.0.0.1:18000";
+        internal static readonly string DataFile = Path.GetFullPath("gateway-test.json");
+        internal static readonly string Original = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gateway.json"));
+        internal static readonly Lazy<bool> Started = new Lazy<bool>(() =>
         {
             File.WriteAllText(DataFile, Original);
             ConfigGateway.Program.Start(DataFile, 18000);
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         /// <summary>Changes the gateway's data: the action edits the views.</summary>
-        static void EditViews(Action<JObject> edit)
+        internal static void EditViews(Action<JObject> edit)
         {
             var data = JObject.Parse(File.ReadAllText(DataFile));
             edit((JObject)data["views"]);

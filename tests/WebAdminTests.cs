@@ -69,7 +69,7 @@ namespace Tests
                 // call, which leaves the app's provider registrations unread.
                 var smdrDb = new DatabaseHelper<SMDRDbContext>("Data Source=" + file);
                 smdrDb.UpsertRecord(new SystemConfig("test"));
-                var connector = ConfigConnectorFactory.Create(Serve(8443), "admin", "secret", NoGateway, logger);
+                var connector = ConfigConnectorFactory.Create(Serve(8453), "admin", "secret", NoGateway, logger);
                 Assert.IsType<MiVBConfigConnector>(connector);
                 var provider = new SnapshotConfigProvider(new IConfigData[] { connector }, new DbStorageRepository(smdrDb), logger);
                 provider.LoadConfig();
@@ -89,7 +89,7 @@ namespace Tests
         [Fact]
         public void AWrongPasswordGivesNoSession()
         {
-            var connector = new MiVBConfigConnector(Serve(8444), "admin", "wrong", logger);
+            var connector = new MiVBConfigConnector(Serve(8454), "admin", "wrong", logger);
 
             connector.Prepare();
 
@@ -102,7 +102,7 @@ namespace Tests
             var views = JObject.Parse(File.ReadAllText(data));
             ((JObject)views["views"]).Remove("CUS_HUNT_GROUP_INFO");
             File.WriteAllText(data, views.ToString());
-            var connector = new MiVBConfigConnector(Serve(8445), "admin", "secret", logger);
+            var connector = new MiVBConfigConnector(Serve(8455), "admin", "secret", logger);
             connector.Prepare();
 
             var e = Assert.Throws<TimeoutException>(() => connector.GetHuntGroupList());
@@ -114,7 +114,7 @@ namespace Tests
         [Fact]
         public void AnExpiredSessionLogsInAgain()
         {
-            var connector = new MiVBConfigConnector(Serve(8446, 2), "admin", "secret", logger);
+            var connector = new MiVBConfigConnector(Serve(8456, 2), "admin", "secret", logger);
             connector.Prepare();
             Thread.Sleep(3000);
 

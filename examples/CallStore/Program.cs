@@ -6,11 +6,14 @@
 // of the configuration, writes the servers it names into the Servers table, and builds the calls
 // with that configuration.
 //   CallStore.exe <SMDR connection> <transform connection> <telephony-API connection>
-//                 [<gateway URL> <phone system address> <user> <password>]
+//                 [<gateway URL> <phone system address> <user> <password> [<collaboration user> <password>]]
+// With a collaboration login, the collaboration servers among the configured network elements are
+// added as sources, and the call flow of mailbox 6000 is printed.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using AgentCommon;
 using AgentPluginCommon;
@@ -47,8 +50,16 @@ namespace CallStore
             if (args.Length > 6)
             {
                 var connection = new MiVBConnectionInfo { MiVBServer = args[4], MiVBUsername = args[5], MiVBPassword = args[6] };
-                sources = MiVBUtil.GetConfigData(args[3], smdrDb, MiVBUtil.GetMiVBServers(connection, smdrDb), new List<ServerCredentials>(), logger);
+                var servers = MiVBUtil.GetMiVBServers(connection, smdrDb);
+                sources = MiVBUtil.GetConfigData(args[3], smdrDb, servers, new List<ServerCredentials>(), logger);
                 MiVBUtil.UpdateMiVBServers(smdrDb, (IMiVBConfigConnector)sources[0]).Wait();
+                if (args.Length > 8)
+                {
+                    var collaboration = MiVBUtil.GetMiCollabServers(new HttpClient(), (IMiVBConfigConnector)sources[0]).Result;
+                    Console.WriteLine("Collaboration servers: {0}", string.Join(", ", collaboration));
+                    sources = MiVBUtil.GetConfigData(args[3], smdrDb, servers, collaboration.Select(a => new ServerCredentials { Address = a, Username = args[7], Password = args[8] }).ToList(), logger);
+                    PrintCallFlow(sources.OfType<MiCollabConnector>().First().GetCallFlow("6000", CallflowType.Mailbox).Result);
+                }
                 Console.WriteLine("Servers: {0}", string.Join(", ", smdrDb.GetRecords<Server>().Select(s => s.ServerAddress)));
             }
 
@@ -79,6 +90,16 @@ namespace CallStore
                     }
                 }
             });
+        }
+
+        static void PrintCallFlow(Callflow flow)
+        {
+            Console.WriteLine("Call flow of mailbox {0}, starting at node {1}", flow.Id, flow.FirstNode);
+            foreach (var node in flow.Nodes.Values)
+            {
+                Console.WriteLine("  {0} {1} \"{2}\" {3} -> {4}", node.Id, node.Type, node.Name,
+                    string.Join(", ", node.Properties.Select(p => p.Key + "=" + p.Value)), string.Join(", ", node.ExitPoints.Select(e => e.Key + ":" + e.Value)));
+            }
         }
 
         /// <summary>

@@ -7,8 +7,8 @@
 # this file). Without a session a page redirects to the login page and the remote call answers an
 # error. Everything comes from a JSON data file, read again on every request.
 #   collab.py <data file> [address] [port]
-# Defaults: 127.0.0.1, port 9443. Uses the certificate of stubs/WebAdmin (run its make-cert.sh first):
-# it is made for localhost, so address the stand-in as localhost:<port>.
+# Defaults: 127.0.0.1, port 443. Uses the certificate of stubs/WebAdmin (run its make-cert.sh first):
+# it is made for localhost, so address the stand-in as localhost (localhost:<port> off 443).
 import html, json, os, secrets, ssl, sys, threading, urllib.parse
 from collections import OrderedDict
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -17,7 +17,7 @@ HERE = os.path.dirname(os.path.abspath(__file__))
 CERTS = os.path.join(HERE, "..", "WebAdmin")
 DATA = sys.argv[1]
 ADDRESS = sys.argv[2] if len(sys.argv) > 2 else "127.0.0.1"
-PORT = int(sys.argv[3]) if len(sys.argv) > 3 else 9443
+PORT = int(sys.argv[3]) if len(sys.argv) > 3 else 443
 COOKIE = "SESSIONID"
 SCRIPTS = {"/npm-pwg/js/jsHashtable.js": "jsHashtable.js", "/npm-pwg/js/ivr_xml_defaults.js": "ivr_xml_defaults.js"}
 CRLF = "\r\n"

@@ -4,14 +4,15 @@
 # session poll, exports each form as CSV (from the same JSON data as the gateway stand-in; a form
 # whose views the data lacks is not exported), and answers the About page and logout.
 #   webadmin.py <data file> [address] [port] [session seconds]
-# Defaults: 127.0.0.1, port 443, sessions that never expire. Run make-cert.sh first.
+# Defaults: 127.0.0.1, port 8443 (address it as localhost:8443), sessions that never expire. Run
+# make-cert.sh first.
 import csv, io, json, os, secrets, ssl, sys, time, urllib.parse
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 DATA = sys.argv[1]
 ADDRESS = sys.argv[2] if len(sys.argv) > 2 else "127.0.0.1"
-PORT = int(sys.argv[3]) if len(sys.argv) > 3 else 443
+PORT = int(sys.argv[3]) if len(sys.argv) > 3 else 8443
 LIFETIME = float(sys.argv[4]) if len(sys.argv) > 4 else 0
 
 # Each form the connector exports: its tables as (title, view of the data file).

@@ -253,7 +253,7 @@ namespace MiVBCommon.ConfigData
 
         public async Task<List<MailboxConfig>> GetMailboxes(bool getAdditional)
         {
-            return await LoginSession(async () =>
+            var mailboxes = await LoginSession(async () =>
             {
                 var mailboxData = new Dictionary<string, string>()
                 {
@@ -262,19 +262,19 @@ namespace MiVBCommon.ConfigData
                     { "basicNumberOfItemsPerPage", "1000" },
                 };
                 var searchMailboxes = await GetRequestAsync("/npm-admin/searchMailboxes.do", mailboxData).ConfigureAwait(false);
-                var mailboxes = GetMailboxes(NodeId, searchMailboxes);
-                // Additional details cost one more login and request per mailbox, done one after
-                // another.
-                if (getAdditional)
-                {
-                    foreach (var mailbox in mailboxes)
-                    {
-                        await GetMailboxInfo(mailbox);
-                    }
-                }
-
-                return mailboxes;
+                return GetMailboxes(NodeId, searchMailboxes);
             }).ConfigureAwait(false);
+            // Additional details cost one more login and request per mailbox, done one after
+            // another, each in its own session once the search's has ended.
+            if (getAdditional)
+            {
+                foreach (var mailbox in mailboxes)
+                {
+                    await GetMailboxInfo(mailbox);
+                }
+            }
+
+            return mailboxes;
 
         }
 
@@ -477,7 +477,7 @@ namespace MiVBCommon.ConfigData
         /// group must sit before that blank line.
         /// </summary>
         static Regex GroupListRegex = new Regex(@"(Group\s#((?!\r?\n\r?\n).)+)", RegexOptions.Singleline);
-        static Regex GroupInfoRegex = new Regex(@"Group #(?<id>\d): ""(?<name>[^""]*)""");
+        static Regex GroupInfoRegex = new Regex(@"Group #(?<id>\d+): ""(?<name>[^""]*)""");
 
         public static List<LineGroupConfig> ParseLineGroups(string nodeId, string report)
         {
@@ -537,7 +537,7 @@ namespace MiVBCommon.ConfigData
         /// Only the first "Module n: Lines" row of a group is read, and every a:b pair on it is
         /// kept as a separate capture of the line group.
         /// </summary>
-        static Regex ModuleInfoRegex = new Regex(@"Module (?<id>\d): Lines ((?<line>\d:\d)[\s]?)+");
+        static Regex ModuleInfoRegex = new Regex(@"Module (?<id>\d+): Lines ((?<line>\d+:\d+)[\s]?)+");
 
         public static List<LineConfig> ParseLines(string nodeId, string report)
         {
