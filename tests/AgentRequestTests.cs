@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using AgentCommon;
 using AgentPluginCommon;
@@ -22,7 +21,6 @@ namespace Tests
     public class AgentRequestTests : IDisposable
     {
         const int Port = 10001;
-        static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
 
         readonly ILog logger = new TraceLogger(new TraceSource("Tests"));
         readonly string store = Path.GetFullPath(Guid.NewGuid().ToString("N"));
@@ -42,8 +40,7 @@ namespace Tests
 
         public void Dispose()
         {
-            service?.Kill();
-            service?.WaitForExit();
+            StandIns.Stop(service);
             if (Directory.Exists(store))
                 Directory.Delete(store, true);
             File.Delete(data.Substring("Data Source=".Length));
@@ -51,20 +48,7 @@ namespace Tests
 
         void Serve(int refusedPuts = 0)
         {
-            service = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Stubs, "AgentService", "agentservice.py")}\" \"{store}\" {Port} {refusedPuts}") { UseShellExecute = false });
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", Port))
-                        return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new TimeoutException("The agent service stand-in did not start");
+            service = StandIns.Start(Path.Combine("AgentService", "agentservice.py"), $"\"{store}\" {Port} {refusedPuts}", Port);
         }
 
         AgentRequest Request(string xml, string id)

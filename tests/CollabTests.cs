@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading;
 using AgentCommon;
 using MiVBCommon;
@@ -21,8 +20,6 @@ namespace Tests
     /// </summary>
     public class CollabTests : IDisposable
     {
-        static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
-
         readonly ILog logger = new TraceLogger(new TraceSource("Tests"));
         readonly string file = "C:\\" + Guid.NewGuid().ToString("N") + ".db";
         readonly DatabaseHelper<SMDRDbContext> smdrDb;
@@ -34,36 +31,15 @@ namespace Tests
             Assert.True(ConfigTests.Started.Value);
             smdrDb = new DatabaseHelper<SMDRDbContext>("Data Source=" + file);
             smdrDb.UpsertRecord(new SystemConfig("test"));
-            collab = Start(Path.Combine(Stubs, "Collab", "collab.py"), Path.Combine(Stubs, "Collab", "collab.json"), 443);
+            collab = StandIns.Start(Path.Combine("Collab", "collab.py"), $"\"{Path.Combine(StandIns.Folder, "Collab", "collab.json")}\" 127.0.0.1 443", 443);
         }
 
         public void Dispose()
         {
-            foreach (var process in new[] { collab, webAdmin }.Where(p => p != null))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            StandIns.Stop(collab);
+            StandIns.Stop(webAdmin);
             File.WriteAllText(ConfigTests.DataFile, ConfigTests.Original);
             File.Delete(file);
-        }
-
-        static Process Start(string script, string data, int port)
-        {
-            var process = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" \"{data}\" 127.0.0.1 {port}") { UseShellExecute = false });
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        return process;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new TimeoutException(script + " did not start");
         }
 
         IMiVBConfigConnector Gateway() => ConfigConnectorFactory.Create("127.0.0.1", "admin", "secret", ConfigTests.Gateway, logger);
@@ -107,7 +83,7 @@ namespace Tests
         {
             Assert.Empty(new MiCollabConnector("localhost", "admin", "wrong", logger).GetMailboxes(false).Result);
 
-            webAdmin = Start(Path.Combine(Stubs, "WebAdmin", "webadmin.py"), Path.Combine(Stubs, "ConfigGateway", "gateway.json"), 8447);
+            webAdmin = StandIns.Start(Path.Combine("WebAdmin", "webadmin.py"), $"\"{Path.Combine(StandIns.Folder, "ConfigGateway", "gateway.json")}\" 127.0.0.1 8447", 8447);
             ConfigTests.EditViews(views => ((Newtonsoft.Json.Linq.JArray)views["SUPER_CUS_NETWORK_ELEMENT"]["rows"]).Last()["FQDN or IP Address"] = "localhost:8447");
             Assert.Empty(MiVBUtil.GetMiCollabServers(new HttpClient(), Gateway()).Result);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using AgentCommon;
 using MiVBCommon;
@@ -22,41 +21,26 @@ namespace Tests
     public class WebAdminTests : IDisposable
     {
         const string NoGateway = "http://127.0.0.1:18009";
-        static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
-
         readonly ILog logger = new TraceLogger(new TraceSource("Tests"));
         readonly string data = Path.GetFullPath(Guid.NewGuid().ToString("N") + ".json");
         Process server;
 
         public WebAdminTests()
         {
-            File.Copy(Path.Combine(Stubs, "ConfigGateway", "gateway.json"), data);
+            File.Copy(Path.Combine(StandIns.Folder, "ConfigGateway", "gateway.json"), data);
         }
 
         public void Dispose()
         {
-            server?.Kill();
-            server?.WaitForExit();
+            StandIns.Stop(server);
             File.Delete(data);
         }
 
         /// <summary>Starts the stand-in on a port of its own; returns the address to give the connector.</summary>
         string Serve(int port, int sessionSeconds = 0)
         {
-            server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Stubs, "WebAdmin", "webadmin.py")}\" \"{data}\" 127.0.0.1 {port} {sessionSeconds}") { UseShellExecute = false });
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        return "localhost:" + port;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new TimeoutException("The web admin stand-in did not start");
+            server = StandIns.Start(Path.Combine("WebAdmin", "webadmin.py"), $"\"{data}\" 127.0.0.1 {port} {sessionSeconds}", port);
+            return "localhost:" + port;
         }
 
         [Fact]
