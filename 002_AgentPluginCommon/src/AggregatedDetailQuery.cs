@@ -20,7 +20,7 @@ namespace AgentPluginCommon
     /// </summary>
     internal class AggregatedDetailQuery
     {
-        private readonly IHelper helper;
+        protected readonly IHelper helper;
         private readonly ILog logger;
         private readonly JArray dataBuilder;
 

@@ -15,11 +15,8 @@ namespace AgentPluginCommon
     /// </summary>
     internal class DetailQuery : AggregatedDetailQuery
     {
-        private readonly IHelper helper;
-
         protected DetailQuery(IHelper helper, ILog logger) : base(helper, logger)
         {
-            this.helper = helper;
         }
 
         public static new DetailQuery Create(string connectionInfo, ILog logger)

@@ -50,14 +50,13 @@ namespace CallStore
             if (args.Length > 6)
             {
                 var connection = new MiVBConnectionInfo { MiVBServer = args[4], MiVBUsername = args[5], MiVBPassword = args[6] };
-                var servers = MiVBUtil.GetMiVBServers(connection, smdrDb);
-                sources = MiVBUtil.GetConfigData(args[3], smdrDb, servers, new List<ServerCredentials>(), logger);
+                sources = MiVBUtil.GetConfigData(args[3], smdrDb, MiVBUtil.GetMiVBServers(connection, smdrDb), new List<ServerCredentials>(), logger);
                 MiVBUtil.UpdateMiVBServers(smdrDb, (IMiVBConfigConnector)sources[0]).Wait();
                 if (args.Length > 8)
                 {
                     var collaboration = MiVBUtil.GetMiCollabServers(new HttpClient(), (IMiVBConfigConnector)sources[0]).Result;
                     Console.WriteLine("Collaboration servers: {0}", string.Join(", ", collaboration));
-                    sources = MiVBUtil.GetConfigData(args[3], smdrDb, servers, collaboration.Select(a => new ServerCredentials { Address = a, Username = args[7], Password = args[8] }).ToList(), logger);
+                    sources = sources.Concat(MiVBUtil.GetMiCollabConnectors(collaboration.Select(a => new ServerCredentials { Address = a, Username = args[7], Password = args[8] }).ToList(), logger)).ToArray();
                     PrintCallFlow(sources.OfType<MiCollabConnector>().First().GetCallFlow("6000", CallflowType.Mailbox).Result);
                 }
                 Console.WriteLine("Servers: {0}", string.Join(", ", smdrDb.GetRecords<Server>().Select(s => s.ServerAddress)));
