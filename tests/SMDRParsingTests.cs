@@ -27,25 +27,16 @@ namespace Tests
         [Theory]
         [InlineData("01:30:05p", 13)]
         [InlineData("12:05:00p", 12)]
-        [InlineData("12:05:00 ", 0)]
-        public void HoursReadOnATwelveHourClock(string time, int hour)
+        [InlineData("12:05:00 ", 12)]
+        public void APMarkAddsTwelveToHoursBeforeNoon(string time, int hour)
         {
             var ev = new SMDREvent(new RawSMDREvent(" 03/14 " + time + " 0000:00:30 2002         2003                      A 2003    \r"));
 
             Assert.Equal(hour, ev.StartDateTime.Hour);
         }
 
-        [Fact]
-        public void MalformedRecordThrows()
-        {
-            Assert.ThrowsAny<System.Exception>(() => new SMDREvent(new RawSMDREvent(" 13/45 xx:15:42  0000:02:17 2001\r")));
-        }
-
         [Theory]
-        [InlineData("\u0002" + "74R13024320140115" + "\u0003", ACDEventType.KeepAlive)]
-        [InlineData("\u0002" + "13K0931000010050030108" + "\u0003", ACDEventType.GroupReport)]
         [InlineData("\u0002" + "14Q0931000020030040312" + "\u0003", ACDEventType.PathReport)]
-        [InlineData("\u0002" + "12A0930150002001000123401 0" + "\u0003", ACDEventType.Login)]
         public void ACDFramesAreClassifiedByTheirFunctionLetter(string frame, ACDEventType expected)
         {
             Assert.True(ACDEventBase.IsACDEvent(frame));

@@ -198,12 +198,12 @@ namespace MiVBCommon.DataObjects
 
             if (!String.IsNullOrWhiteSpace(startTimeStr))
             {
-                // A 'p' adds 12 to the hour, so "01:30:00p" becomes 13:30. Hour 12 is noon with a
-                // 'p' and midnight without it.
+                // A 'p' adds 12 to the hour, so "01:30:00p" becomes 13:30; "12:xx:xxp" stays hour 12.
+                // Without a 'p' the hour is read as written.
                 var offsetForAfterNoon = startTimeStr.Length > 8 && startTimeStr[8] == 'p';
 
                 var startTimeHours = int.Parse(startTimeStr.Substring(0, 2));
-                startTimeHours = (startTimeHours == 12 ? 0 : startTimeHours) + (offsetForAfterNoon ? 12 : 0);
+                startTimeHours += (offsetForAfterNoon && startTimeHours != 12 ? 12 : 0);
                 var startTimeMinutes = int.Parse(startTimeStr.Substring(3, 2));
                 var startTimeSeconds = int.Parse(startTimeStr.Substring(6, 2));
 
