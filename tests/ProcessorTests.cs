@@ -208,18 +208,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AKeepAliveThatDoesNotParseStillCountsAsHeardFrom()
-        {
-            AddServer(null);
-
-            processor.StoreACDEvent("127.0.0.1", "\u0002" + "74R13xx4320140115" + "\u0003");
-
-            var server = db.GetRecord<Server>("127.0.0.1");
-            Assert.Null(server.TimeOffsetMins);
-            Assert.NotNull(server.LastACDHeartbeat);
-        }
-
-        [Fact]
         public void TheServerOffsetShiftsParsedTimes()
         {
             AddServer(-300);

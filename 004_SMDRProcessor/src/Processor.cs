@@ -730,16 +730,7 @@ namespace SMDRProcessor
                         bool hadTimeOffset = !server.TimeOffset.HasValue;
 
                         // Update Time Offset For the Server
-                        // (a heartbeat whose time doesn't parse still counts, with no offset)
-                        long? timeOffsetMins = null;
-                        try
-                        {
-                            timeOffsetMins = MiVBUtil.GetTimeOffset(ACDEvent.GetHeartBeatDateTime(eventStr));
-                        }
-                        catch (Exception ex)
-                        {
-                            logger.ErrorFormat("Unable to parse ACD heartbeat: {0}\r\n{1}", eventStr, ex.ToString());
-                        }
+                        long? timeOffsetMins = MiVBUtil.GetTimeOffset(ACDEvent.GetHeartBeatDateTime(eventStr));
 
                         if (timeOffsetMins.HasValue)
                         {
