@@ -11,7 +11,7 @@ namespace SMDRProcessor
     /// <summary>
     /// Starts the collector. Settings come from the exe's appSettings, and a Name=value argument
     /// overrides one: SMDRConnection (connection string), StorageDir (database folder), Servers
-    /// (comma-separated server addresses). Runs until end of input or Ctrl+C.
+    /// (comma-separated server addresses). Runs until Ctrl+C or until it is killed.
     /// </summary>
     public static class Program
     {
@@ -42,11 +42,6 @@ namespace SMDRProcessor
                 e.Cancel = true;
                 stop.Set();
             };
-            new Thread(() =>
-            {
-                while (Console.In.ReadLine() != null) { }
-                stop.Set();
-            }) { IsBackground = true }.Start();
 
             using (new Timer(_ => processor.Heartbeat(), null, 0, heartbeatInterval))
             {
