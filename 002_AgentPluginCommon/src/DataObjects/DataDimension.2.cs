@@ -159,6 +159,8 @@ namespace AgentPluginCommon.DataObjects
                     // If any of the three values fails to parse as a number and also as a date,
                     // all three are compared as strings.
                     return string.Compare(content, fields[0]) >= 0 && string.Compare(content, fields[1]) <= 0;
+                case FilterType.NOTBETWEEN:
+                    return !IsMatch(content, filterCondition, FilterType.BETWEEN);
                 default:
                     throw new ArgumentException("Unknown filter type");
             }
