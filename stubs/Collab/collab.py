@@ -149,8 +149,6 @@ class Pages(BaseHTTPRequestHandler):
         path, body = urllib.parse.urlparse(self.path).path, self.body()
         if path == "/npm-admin/login.do":
             form = {k: v[0] for k, v in urllib.parse.parse_qs(body, keep_blank_values=True).items()}
-            if form.get("subAction") != "basicLogin":
-                return self.reply(login_page())
             data = load()
             if form.get("username") != data["username"] or form.get("password") != data["password"]:
                 with lock:  # a refused login also ends the session it came with
@@ -167,8 +165,6 @@ class Pages(BaseHTTPRequestHandler):
             call_id = call.get("c0-id", "")
             if not self.logged_in():
                 return self.reply("//reply\nhandleError('%s', 'Not logged in');\n" % js_string(call_id), kind="text/javascript")
-            if call.get("c0-scriptName") != "ConfigUtils" or call.get("c0-methodName") != "GetSystemConfigReportData":
-                return self.reply("//reply\nhandleError('%s', 'No such method');\n" % js_string(call_id), kind="text/javascript")
             return self.reply('//reply\nvar s0="%s";\nhandleResponse(\'%s\', s0);\n' % (js_string(report(load())), js_string(call_id)),
                               kind="text/javascript")
         self.reply("Not found", 404, kind="text/plain")
@@ -181,10 +177,6 @@ class Pages(BaseHTTPRequestHandler):
         if url.path in SCRIPTS:
             with open(os.path.join(HERE, SCRIPTS[url.path]), encoding="utf-8") as f:
                 return self.reply(f.read(), kind="text/javascript")
-        if url.path == "/npm-admin/logout.do":
-            with lock:
-                sessions.pop(self.cookie(), None)
-            return self.redirect("/npm-admin/login.do")
         pages = {"/npm-admin/home.do", "/npm-admin/searchMailboxes.do", "/npm-admin/editMailbox.do",
                  "/npm-admin/viewSystemConfiguration.do", "/npm-admin/gotoCallDirectorCallFlow.do"}
         if url.path not in pages:

@@ -5,43 +5,12 @@ function Hashtable() {
     this.entries = {};
 }
 
-Hashtable.prototype.slot = function (key) {
-    return "k_" + String(key);
-};
-
 Hashtable.prototype.put = function (key, value) {
-    var slot = this.slot(key);
+    var slot = "k_" + String(key);
     if (!Object.prototype.hasOwnProperty.call(this.entries, slot)) {
         this.keyList.push(String(key));
     }
     this.entries[slot] = value;
-};
-
-Hashtable.prototype.get = function (key) {
-    var slot = this.slot(key);
-    return Object.prototype.hasOwnProperty.call(this.entries, slot) ? this.entries[slot] : null;
-};
-
-Hashtable.prototype.containsKey = function (key) {
-    return Object.prototype.hasOwnProperty.call(this.entries, this.slot(key));
-};
-
-Hashtable.prototype.remove = function (key) {
-    var slot = this.slot(key), i;
-    if (!Object.prototype.hasOwnProperty.call(this.entries, slot)) {
-        return;
-    }
-    delete this.entries[slot];
-    for (i = 0; i < this.keyList.length; i++) {
-        if (this.keyList[i] === String(key)) {
-            this.keyList.splice(i, 1);
-            break;
-        }
-    }
-};
-
-Hashtable.prototype.size = function () {
-    return this.keyList.length;
 };
 
 // New arrays each time, so callers may change them.
@@ -52,7 +21,7 @@ Hashtable.prototype.keys = function () {
 Hashtable.prototype.values = function () {
     var result = [], i;
     for (i = 0; i < this.keyList.length; i++) {
-        result.push(this.entries[this.slot(this.keyList[i])]);
+        result.push(this.entries["k_" + this.keyList[i]]);
     }
     return result;
 };
