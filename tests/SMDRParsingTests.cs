@@ -35,12 +35,13 @@ namespace Tests
             Assert.Equal(hour, ev.StartDateTime.Hour);
         }
 
-        [Theory]
-        [InlineData("\u0002" + "14Q0931000020030040312" + "\u0003", ACDEventType.PathReport)]
-        public void ACDFramesAreClassifiedByTheirFunctionLetter(string frame, ACDEventType expected)
+        [Fact]
+        public void PathReportFramesAreClassifiedByTheirFunctionLetter()
         {
+            var frame = "\u0002" + "14Q0931000020030040312" + "\u0003";
+
             Assert.True(ACDEventBase.IsACDEvent(frame));
-            Assert.Equal(expected, ACDEventBase.GetEventType(frame));
+            Assert.Equal(ACDEventType.PathReport, ACDEventBase.GetEventType(frame));
         }
     }
 }
