@@ -123,8 +123,8 @@ namespace AgentCommon
 					{
 						// The shift binds after the subtraction, so this is 3 << (i - 1), the
 						// midpoint of [2^i, 2^(i+1)); for example, i = 3 gives 12 ticks, between 8
-						// and 16.
-						return TimeSpan.FromTicks(3L << i - 1);
+						// and 16. Bucket 0 holds zero- and one-tick samples and gives one tick.
+						return TimeSpan.FromTicks(i == 0 ? 1L : 3L << i - 1);
 					}
 				}
 

@@ -11,6 +11,7 @@ namespace AgentCommon
 
 		public TraceLogger()
 		{
+			traceSource = new TraceSource("TraceLogger");
 		}
 
 		/// <summary>
