@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using AgentCommon;
 using AgentPluginCommon;
+using AgentPluginCommon.DataObjects;
 using AgentPluginCommon.RequestHandlers;
 using AgentPluginCommon.Utilities;
 using Newtonsoft.Json.Linq;
@@ -172,6 +174,29 @@ namespace Tests
             var result = Run(Detail("aggregateddetail", new JArray(Filter(type, condition)), distinct: true));
 
             Assert.Equal(agents, string.Join(",", result["data"].Select(r => (string)r[0]).OrderBy(a => a)));
+        }
+
+        [Fact]
+        public void FilterTextAndTranslatedSqlKeepTheirNumbersAsWritten()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(" between 1.5 and 2.5", new DetailFilter(0, DataDimensionFilter.FilterType.BETWEEN, 1.5, 2.5).ToFilterString());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            var helper = new AgentPlugin.Helper(data, logger);
+            using (var connection = helper.CreateDbConnection())
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = helper.TranslateSql("SELECT DATEADD(hour, Delta, '2025-06-01 10:00:00') FROM (SELECT -2 AS Delta)");
+                Assert.Equal("2025-06-01 08:00:00", command.ExecuteScalar());
+            }
         }
 
         [Fact]

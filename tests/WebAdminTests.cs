@@ -21,7 +21,7 @@ namespace Tests
     public class WebAdminTests : IDisposable
     {
         const string NoGateway = "http://127.0.0.1:18009";
-        readonly ILog logger = new TraceLogger(new TraceSource("Tests"));
+        readonly ILog logger = new TraceLogger();
         readonly string data = Path.GetFullPath(Guid.NewGuid().ToString("N") + ".json");
         Process server;
 

@@ -79,9 +79,13 @@ namespace AgentPluginCommon
             var retrieverTasks = ConfigureAndRunRetrievers(dataTransformer, dfq, out cleanupRetrievers);
 
             logger.Debug("Retrieving data");
+            var retrieval = Task.WhenAll(retrieverTasks);
+            // When a retriever fails or the request is cancelled, the transformer is still cleaned
+            // up and the retrievers disposed, without waiting for the collector.
+            retrieval.ContinueWith(t => { cleanupTransformer(); cleanupRetrievers(); }, TaskContinuationOptions.NotOnRanToCompletion);
             // Waits only for the retrievers; the collector may still be processing buffered
             // elements at this point.
-            await Task.WhenAll(retrieverTasks).ConfigureAwait(false);
+            await retrieval.ConfigureAwait(false);
 
             // Transformer cleanup runs before the retrievers are disposed.
             await CleanupUtilites(cleanupTransformer, cleanupRetrievers).ConfigureAwait(false);
@@ -187,8 +191,7 @@ namespace AgentPluginCommon
             {
                 transformer.Cleanup();
                 // Waits for the collector to take every element, so the result is built only once
-                // it has finished. Collector errors are only logged; they are never rethrown to
-                // the caller.
+                // it has finished. Collector errors are logged and rethrown to the caller.
                 return collector.Completion.ContinueWith(LogErrors, TaskScheduler.Default);
             };
         }
@@ -224,8 +227,12 @@ namespace AgentPluginCommon
 
         private async Task CleanupUtilites(Func<Task> cleanupCollector, Action disposeRetrievers)
         {
-            await cleanupCollector().ConfigureAwait(false);
+            var collected = cleanupCollector();
+            // Waits without throwing, so the retrievers are disposed before a collector error is
+            // rethrown.
+            await Task.WhenAny(collected).ConfigureAwait(false);
             disposeRetrievers();
+            await collected.ConfigureAwait(false);
         }
 
         private void LogErrors(Task task)
@@ -233,6 +240,8 @@ namespace AgentPluginCommon
             if (task.IsFaulted)
             {
                 this.logger.Error(task.Exception.ToString());
+                // The caller gets the error instead of a partial result.
+                task.GetAwaiter().GetResult();
             }
         }
 

@@ -116,9 +116,9 @@ namespace AgentPluginCommon
                         return string.Format("datetime({0}, '{1}{2} {3}')", match.Groups[3].Value, deltaValue < 0 ? "" : "+", deltaValue, match.Groups[1].Value);
                     }
 
-                    // A delta that is not a literal is concatenated at runtime, with '+' always
-                    // prefixed.
-                    return string.Format("datetime({0}, '+' || {1} || ' {2}')", match.Groups[3].Value, match.Groups[2].Value, match.Groups[1].Value);
+                    // A delta that is not a literal is concatenated at runtime; a negative value
+                    // carries its sign and a positive one needs none.
+                    return string.Format("datetime({0}, {1} || ' {2}')", match.Groups[3].Value, match.Groups[2].Value, match.Groups[1].Value);
                 });
 
                 sql = sqlAddSecondsTranslation.Replace(sql, match =>

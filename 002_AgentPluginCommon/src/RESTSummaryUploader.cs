@@ -139,6 +139,9 @@ namespace AgentPluginCommon {
 					logger.WarnFormat("Response from server: {0}", responseText);
 				} catch (Exception respEx) {
 					logger.WarnFormat("Exception trying to read response: {0}", respEx.Message);
+				} finally {
+					// Closing the error response frees its connection for the retry.
+					httpResp.Close();
 				}
 			}
 		}

@@ -64,8 +64,8 @@ namespace AgentPluginCommon.Config
         static void SaveObjectToFile<T>(string file, T data)
         {
             System.IO.Directory.CreateDirectory(Path.GetDirectoryName(file));
-            // The previous file is moved aside first so it can be put back if writing fails. After
-            // a successful write, the .bak copy remains.
+            // The previous file is moved aside first so it can be put back if writing fails, and the
+            // failure is then rethrown. After a successful write, the .bak copy remains.
             string tempFile = file + ".bak";
             if (File.Exists(tempFile)) File.Delete(tempFile);
             if (File.Exists(file)) File.Move(file, tempFile);
@@ -81,6 +81,7 @@ namespace AgentPluginCommon.Config
             {
                 if (File.Exists(file)) File.Delete(file);
                 if (File.Exists(tempFile)) File.Move(tempFile, file);
+                throw;
             }
         }
 

@@ -31,16 +31,16 @@ namespace AgentPluginCommon.DataObjects
 				case DataDimensionFilter.FilterType.NOTBETWEEN:
 					// hivalue must be set for BETWEEN and NOTBETWEEN, or .Value throws
 					// InvalidOperationException.
-					return string.Format(" {0} {1} and {2}", DataDimensionFilter.FilterTypeOper(filterType), value, hivalue.Value);
+					return string.Format(Util.invc, " {0} {1} and {2}", DataDimensionFilter.FilterTypeOper(filterType), value, hivalue.Value);
 				case DataDimensionFilter.FilterType.EQ:
 				case DataDimensionFilter.FilterType.NEQ:
 				case DataDimensionFilter.FilterType.GT:
 				case DataDimensionFilter.FilterType.LT:
 				case DataDimensionFilter.FilterType.GTE:
 				case DataDimensionFilter.FilterType.LTE:
-					// Values are formatted with the current culture, so a comma decimal separator
-					// can appear in the text.
-					return string.Format(" {0} {1}", DataDimensionFilter.FilterTypeOper(filterType), value);
+					// Values are formatted with the invariant culture, so the decimal separator is
+					// always a point.
+					return string.Format(Util.invc, " {0} {1}", DataDimensionFilter.FilterTypeOper(filterType), value);
 				default:
 					throw new InvalidOperationException("Can not create a value filter using filter type operator " + filterType);
 			}

@@ -74,7 +74,7 @@ namespace AgentPluginCommon.DataObjects
             s.AppendLine("dimensions:");
             foreach (var dim in dimensions)
             {
-                s.Append("\t").Append(dim.Key).Append(": ").AppendLine(string.Join(", ", dim.Value));
+                s.Append("\t").Append(dim.Key).Append(": ").AppendLine(string.Join(", ", dim.Value ?? new string[0]));
             }
             s.AppendLine("values:");
             foreach (var f in facts)

@@ -19,11 +19,9 @@ namespace AgentPluginCommon.TestSupport
         public DataElementCollector(Predicate<DataElement> filter)
         {
             this.filter = filter;
-            var transformer = new TransformManyBlock<DataElement, DataElement>(ApplyFilter);
-            var collector = new ActionBlock<DataElement>(Data.Add);
-            // Completing TargetBlock passes completion on to the collecting block.
-            transformer.LinkTo(collector, new DataflowLinkOptions {PropagateCompletion = true});
-            TargetBlock = transformer;
+            // The collecting block applies the filter itself, so once TargetBlock completes every
+            // element that passed is in Data.
+            TargetBlock = new ActionBlock<DataElement>(data => Data.AddRange(ApplyFilter(data)));
         }
 
         public DataElementCollector()
@@ -32,8 +30,7 @@ namespace AgentPluginCommon.TestSupport
         }
 
         /// <summary>
-        /// Yields the element or nothing, which is what TransformManyBlock needs to drop an
-        /// element.
+        /// Yields the element or nothing, so a failing element adds nothing to Data.
         /// </summary>
         private IEnumerable<DataElement> ApplyFilter(DataElement data)
         {

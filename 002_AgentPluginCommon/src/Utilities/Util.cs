@@ -130,7 +130,7 @@ namespace AgentPluginCommon.Utilities
                     {
                         stm.Write(",");
                     }
-                    stm.Write("\"" + rdr.GetName(i) + "\"");
+                    stm.Write("\"" + JsonEscapeString(rdr.GetName(i)) + "\"");
                 }
 
                 stm.Write("], \"data\": [");
@@ -176,7 +176,7 @@ namespace AgentPluginCommon.Utilities
                         }
                         else if (vcode == TypeCode.Char)
                         {
-                            stm.Write("\"" + ((char)val).ToString() + "\"");
+                            stm.Write("\"" + JsonEscapeString(((char)val).ToString()) + "\"");
                         }
                         else if (vcode == TypeCode.String)
                         {
@@ -203,8 +203,9 @@ namespace AgentPluginCommon.Utilities
                 stm.Flush();
             }
 
-            // Recorded only after the stream is closed, so the count matches a finished file.
-            FileRecordCounts[tempFile] = recordCount;
+            // Recorded only after the stream is closed, so the count matches a finished file. Several
+            // plug-ins may write files at once, so the shared dictionary is locked.
+            lock (FileRecordCounts) FileRecordCounts[tempFile] = recordCount;
 
             return tempFile;
         }
