@@ -155,10 +155,68 @@ namespace Tests
             Telephony(Cutoff.AddHours(-1), "G-before");
             Telephony(Cutoff.AddMinutes(30), "G-after");
 
-            Build(Day, Day.AddDays(1));
+            // An open start reads SMDR up to the cutoff as well.
+            processor.UpdateTransform(null, new UtcDateTime(Day.AddDays(1)), true, false, CancellationToken.None);
 
             // The SMDR call starts when it began to ring, five seconds before the answer.
             Assert.Equal(new[] { Day.AddHours(9).AddSeconds(-5), Cutoff.AddMinutes(30) }, Load().Select(c => c.StartTime).ToArray());
+        }
+
+        [Fact]
+        public void ACallKeepsOneOutsidePartyAndItsSegmentsInTimeOrder()
+        {
+            Smdr("09:00:00", "0000:01:00", "2001", "96135550123", "T0101", "A0000007", 'A');
+            Smdr("09:01:00", "0000:01:00", "2001", "96135550199", "T0101", "A0000007", 'B');
+            Build(Day, Day.AddDays(1));
+            Assert.Single(Load().Single().Participants, p => p.Type == ParticipantType.External);
+
+            var session = new Session();
+            Segment(session, 5, 10, SegmentType.Ringing);
+            var talk = Segment(session, 10, 20, SegmentType.Talk);
+            Assert.Same(talk, Segment(session, 6, 8, SegmentType.Hold).NextSegment);
+            session = new Session();
+            talk = Segment(session, 10, 20, SegmentType.Talk);
+            var ringing = Segment(session, 5, 10, SegmentType.Ringing);
+            Assert.Equal(new[] { ringing, talk }, session.Segments);
+            Assert.Equal(new[] { Day.AddMinutes(5), Day.AddMinutes(10) }, session.Segments.Select(s => s.SegmentStartTime));
+
+            MiTaiCallHelper.UpdateSession(session, "3000", null, CallType.Internal);
+            MiTaiCallHelper.UpdateSession(session, "", null, CallType.Internal);
+            Assert.Equal("3000", session.DigitsDialed);
+        }
+
+        static Segment Segment(Session session, int fromMinute, int toMinute, SegmentType type)
+        {
+            var start = new UtcDateTime(Day.AddMinutes(fromMinute));
+            var end = new UtcDateTime(Day.AddMinutes(toMinute));
+            return CallHelper.CreateOrUpdateSegment(session, start, end, type, CallHelper.CreateCallSegment(0, start, end, type));
+        }
+
+        [Fact]
+        public void IdsOfMergedCallsAndExpiredDeviceIdsLeadToLiveCalls()
+        {
+            var calls = new CallAssociation<Call>();
+            Call Event(string id, params string[] others) => CallHelper.UpdateOrCreateCall(null, calls, null, Day, Day.AddMinutes(1), id, null, others);
+            Event("Y");
+            Event("Z", "Y");
+            var x = Event("X");
+            Event("Y", "X");
+            Assert.Same(x, Event("Z"));
+            Assert.Equal(new[] { "X" }, calls.Calls.Keys);
+
+            var mapping = new CallIdMapping();
+            mapping.UpdateCallIdMappings(new MiTaiCallEvent("2001", new Sdk.CallEvent { Time = Day, CallId = 7, CurrentGlobalCallId = "G1", Devices = new Sdk.Device[] { new Sdk.InternalDevice { CallId = 8 } } }));
+            var later = new MiTaiCallEvent("2001", new Sdk.CallEvent { Time = Day.AddMinutes(11), CallId = 8, Devices = new Sdk.Device[0] });
+            Assert.Null(mapping.GetFirstMappedCall(later, 8, new HashSet<ushort>(), new CallAssociation<MiTaiCall>()));
+        }
+
+        [Fact]
+        public void RangesMergeAroundNestedOnesAndParseBackAsTheyWere()
+        {
+            var range = new DateTimeRange(Day, Day.AddHours(10));
+            var free = range.Merge(new[] { new DateTimeRange(Day.AddHours(2), Day.AddHours(8)), new DateTimeRange(Day.AddHours(3), Day.AddHours(5)) });
+            Assert.Equal(new[] { new DateTimeRange(Day, Day.AddHours(2)), new DateTimeRange(Day.AddHours(8), Day.AddHours(10)) }, free);
+            Assert.Equal(DateTimeKind.Utc, DateTimeRange.Parse(range.ToString()).Start.Kind);
         }
 
         [Fact]

@@ -82,6 +82,9 @@ namespace Tests
         public void ARefusedLoginReadsNothingAndOnlyCollaborationServersAreFound()
         {
             Assert.Empty(new MiCollabConnector("localhost", "admin", "wrong", logger).GetMailboxes(false).Result);
+            var unreachable = new MiCollabConnector("localhost:8449", "admin", "secret", logger);
+            Assert.Null(unreachable.GetCallFlow("6000", CallflowType.Mailbox).Result);
+            Assert.Empty(unreachable.GetICPList().Result);
 
             webAdmin = StandIns.Start(Path.Combine("WebAdmin", "webadmin.py"), $"\"{Path.Combine(StandIns.Folder, "ConfigGateway", "gateway.json")}\" 127.0.0.1 8447", 8447);
             ConfigTests.EditViews(views => ((Newtonsoft.Json.Linq.JArray)views["SUPER_CUS_NETWORK_ELEMENT"]["rows"]).Last()["FQDN or IP Address"] = "localhost:8447");

@@ -88,8 +88,12 @@ namespace Tests
                 Assert.Equal("Carol White", provider.GetParticipantAtTime("2004", second).Name);
                 Assert.True(provider.GetLastUpdate() > DateTime.Now.AddMinutes(-5));
                 File.WriteAllText(DataFile, Original);
+                // A snapshot that can't be written is reported, and the stored one stays.
+                var loop = new List<object>();
+                loop.Add(loop);
+                Assert.ThrowsAny<Exception>(() => repository.SaveSnapshot(loop, "MiVBHuntGroup"));
             }
-            Assert.True(File.Exists(Path.Combine(folder, "MiVBHuntGroup.json")));
+            Assert.Contains("Sales East", File.ReadAllText(Path.Combine(folder, "MiVBHuntGroup.json")));
             Assert.Contains(smdrDb.GetRecords<ConfigSnapshotRecord>(), r => r.Name == "MiVBHuntGroup" && r.Value.Contains("Sales East"));
             Directory.Delete(folder, true);
         }
@@ -97,11 +101,24 @@ namespace Tests
         [Fact]
         public void LiveQueriesAnswerFromTheGateway()
         {
-            var provider = new DirectConfigProvider(Sources(), new TraceSource("Tests"));
+            var provider = new DirectConfigProvider(Sources().Concat(new IConfigData[] { new OneUser() }).ToArray(), new TraceSource("Tests"));
 
             var members = provider.GetConfigMembers<HuntGroupConfig, HuntGroupMemberConfig>().Single();
             Assert.Equal(new[] { "2003", "2004" }, members.Select(m => m.Id).ToArray());
             Assert.Equal(ParticipantType.HuntGroup, provider.GetParticipant("3000").Type);
+            // Each source keeps its own list, also when served from the cache.
+            provider.GetUsers();
+            Assert.Contains(provider.GetUsers(), u => u.Id == "2999");
+            Assert.Contains(provider.GetUsers(), u => u.Id == "2001");
+        }
+
+        /// <summary>A second source of users beside the gateway.</summary>
+        class OneUser : IConfigData<UserConfig>
+        {
+            public string NodeId => "test";
+            public void Prepare() { }
+            public void Cleanup() { }
+            public List<UserConfig> Get() => new List<UserConfig> { new UserConfig { Id = "2999" } };
         }
 
         [Fact]

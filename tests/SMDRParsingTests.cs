@@ -22,6 +22,8 @@ namespace Tests
             Assert.Equal("T", ev.Transfer);
             Assert.Equal("2346", ev.ThirdParty);
             Assert.Equal("6135559876", ev.ANI);
+            // A field that ends the line is read too.
+            Assert.Equal("2003", new SMDREvent(new RawSMDREvent(" 03/14 09:00:00  0000:00:30 2002         2003                      A 2003   ")).CalledParty);
         }
 
         [Theory]

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -92,6 +94,10 @@ namespace Tests
             var e = Assert.Throws<TimeoutException>(() => connector.GetHuntGroupList());
             Assert.Contains("Export path", e.InnerException.Message);
             Assert.Equal("Support", connector.GetRingGroupList().Single().Name);
+            // A table that fails to parse is not kept, empty, for the next caller.
+            var cache = new ConcurrentDictionary<string, List<string[]>>();
+            for (int i = 0; i < 2; i++)
+                Assert.Throws<FormatException>(() => MiVBConfigConnector.ParseTable("Other\r\n\r\nA\r\n1\r\n", "Hunt Groups", new List<string> { "A" }, cache));
         }
 
         /// <summary>Waits out the connector's fixed five minutes before it logs in again.</summary>

@@ -187,7 +187,7 @@ namespace MiVBCommon
         
         /// <summary>
         /// Folds calls now known to be duplicates into primCall and drops them from the call list.
-        /// Their association entries stay, now pointing at primCall.
+        /// Their own ids and the ids that pointed at them now point at primCall.
         /// </summary>
         public void MoveAssociatedCalls(IConfigProvider configProvider, TCall primCall, DateTime eventStart, DateTime eventEnd, string callId)
         {
@@ -205,7 +205,8 @@ namespace MiVBCommon
             //Update calls that are already associated with this call
             if (_reverseAssociatedCalls.TryGetValue(primaryCallId, out var assocIds))
             {
-                foreach (string id in assocIds)
+                // A copy is walked, since merging points more ids at this call.
+                foreach (string id in assocIds.ToList())
                 {
                     // Only associated calls whose times fit this event are merged; the rest stay
                     // as separate calls.
@@ -225,6 +226,15 @@ namespace MiVBCommon
             newCall.StartTime = Util.MinDate(newCall.StartTime, oldCall.StartTime);
             newCall.EndTime = Util.MaxDate(newCall.EndTime, oldCall.EndTime);
             newCall.MergeCall(configProvider, oldCall);
+            // Later events with the old call's id, or with an id that pointed at it, go to newCall.
+            CreateOrUpdateCallAssociation(oldCall.CallIdentifier, newCall);
+            if (_reverseAssociatedCalls.TryGetValue(oldCall.CallIdentifier, out var movedIds))
+            {
+                foreach (string id in movedIds.Where(i => _associatedCalls[i] == oldCall && i != newCall.CallIdentifier).ToList())
+                {
+                    CreateOrUpdateCallAssociation(id, newCall);
+                }
+            }
         }
     }
 }

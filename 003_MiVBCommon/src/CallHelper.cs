@@ -351,6 +351,7 @@ namespace MiVBCommon
                         convSeg.PreviousSegment = curSegment;
                         if (curSegment.NextSegment != null)
                         {
+                            convSeg.NextSegment = curSegment.NextSegment;
                             curSegment.NextSegment.PreviousSegment = convSeg;
                         }
                         curSegment.NextSegment = convSeg;
@@ -375,8 +376,8 @@ namespace MiVBCommon
         public static void InsertSegment(Session session, Segment segment)
         {
             int index = GetSegmentIndex(session, segment.SegmentStartTime);
-            // Splitting, or trimming the end of, the segment found at the index keeps segments
-            // from overlapping. The new segment always goes directly after it.
+            // Splitting, or trimming, the segment found at the index keeps segments from
+            // overlapping. The new segment goes directly after it, or before it when it starts first.
             if (session.Segments.Count > 0)
             {
                 var curSegment = session.Segments.ElementAtOrDefault(index);
@@ -399,8 +400,9 @@ namespace MiVBCommon
                 // check if we are trimming the beginning of an existing segment
                 else if (curSegment.SegmentStartTime >= segment.SegmentStartTime)
                 {
-                    segment.SegmentStartTime = curSegment.SegmentStartTime;
-                    curSegment.SegmentEndTime = segment.SegmentStartTime;
+                    // The existing segment now begins where the new one ends, at most at its own end.
+                    curSegment.SegmentStartTime = Util.MinDate(Util.MaxDate(curSegment.SegmentStartTime, segment.SegmentEndTime), curSegment.SegmentEndTime);
+                    index--;
                 }
                 
                 //insert the actual new segment

@@ -57,11 +57,12 @@ namespace MiVBCommon
             }
 
 
-            // Otherwise try for the mapped calls
+            // Otherwise try for the mapped calls. A copy is walked, since an expired id found below
+            // is removed from this set.
             HashSet<ushort> callIds;
             if (this._callIdMapping.TryGetValue(callId, out callIds))
             {
-                foreach (ushort mappedId in callIds)
+                foreach (ushort mappedId in callIds.ToList())
                 {
                     if ((call = this.GetFirstMappedCall(callEvent, mappedId, processedCallIds, calls)) != null)
                     {

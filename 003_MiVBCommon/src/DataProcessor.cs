@@ -75,9 +75,9 @@ namespace MiVBCommon
             // telephony-interface events are used, so no moment is processed from both sources.
             var smdrCutoffDate = GetSMDRCutoffDate();
 
-            // A null cutoff means every date goes to SMDR. A null start compares as false, so an
-            // open start with a cutoff set goes entirely to MiTai.
-            if (smdrCutoffDate == null || start < smdrCutoffDate)
+            // A null cutoff means every date goes to SMDR. An open start lies before any cutoff, so
+            // the time up to the cutoff goes to SMDR and the rest to MiTai.
+            if (smdrCutoffDate == null || start == null || start < smdrCutoffDate)
             {
                 // The SMDR end is the earlier of cutoff and end. If the cutoff is null it falls
                 // back to end, and a null end leaves it open.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MiVBCommon
 {
@@ -20,7 +21,8 @@ namespace MiVBCommon
         public static DateTimeRange Parse(string str)
         {
             var data = str.Split(splitter);
-            return new DateTimeRange(DateTime.Parse(data[0]), DateTime.Parse(data[1]));
+            // Round-trip parsing keeps each time's kind, so a UTC range parses back as UTC.
+            return new DateTimeRange(DateTime.Parse(data[0], null, DateTimeStyles.RoundtripKind), DateTime.Parse(data[1], null, DateTimeStyles.RoundtripKind));
         }
 
         public override bool Equals(object obj)
@@ -59,11 +61,12 @@ namespace MiVBCommon
             var resultRanges = new List<DateTimeRange>();
             // Only ranges with real overlap count; ranges that merely touch are skipped. They are
             // walked in the given order, so existing should be sorted by Start. Example: 0–10
-            // against 2–4 and 6–12 gives 0–2 and 4–6.
+            // against 2–4 and 6–12 gives 0–2 and 4–6. A range that ends inside time already
+            // covered leaves the remainder where it is.
             foreach (var r in foundRanges.FindAll(r => r.Start < remaining.End && r.End > remaining.Start))
             {
                 if (r.Start > remaining.Start) resultRanges.Add(new DateTimeRange(remaining.Start, r.Start));
-                if (r.End < remaining.End) remaining = new DateTimeRange(r.End, remaining.End);
+                if (r.End < remaining.End) remaining = new DateTimeRange(r.End > remaining.Start ? r.End : remaining.Start, remaining.End);
                 else remaining = new DateTimeRange(remaining.End, remaining.End);
             }
             if (remaining.Start < remaining.End) resultRanges.Add(remaining);

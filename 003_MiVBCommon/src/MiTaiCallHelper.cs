@@ -189,9 +189,9 @@ namespace MiVBCommon
         if (session.CallType == CallType.External && String.IsNullOrEmpty(session.DNIS))
           session.DNIS = digitsDialed;
 
-        // DigitsDialed is only overwritten when it already holds a value; CallerId is filled
+        // DigitsDialed is overwritten only by an update that carries digits; CallerId is filled
         // while it is still empty.
-        if (!String.IsNullOrEmpty(session.DigitsDialed))
+        if (!String.IsNullOrEmpty(digitsDialed))
           session.DigitsDialed = digitsDialed;
 
         if (String.IsNullOrEmpty(session.CallerId))

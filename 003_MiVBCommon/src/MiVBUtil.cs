@@ -420,7 +420,7 @@ namespace MiVBCommon
 
         public static string GetTruncatedString(string line, int pos, int length)
         {
-            if (line != null && pos >= 0 && line.Length > pos + length)
+            if (line != null && pos >= 0 && line.Length >= pos + length)
             {
                 return line.Substring(pos, length).Trim();
             }

@@ -578,9 +578,9 @@ namespace MiVBCommon
       // If we didn't have the end in memory, look for it in the DB
       if (endEvent == null)
       {
-        // This database query has no ordering, so when several end events qualify, which one is
-        // returned is not fixed by this code.
-        endEvent = dbContext.ACDEvents.FirstOrDefault(e => e.EventTimeUTC >= acdEvent.EventTimeUTC && e.AgentId == acdEvent.AgentId && WorkTimerEndEvents.Contains(e.EventType));
+        // When several end events qualify, the earliest one ends the work timer.
+        endEvent = dbContext.ACDEvents.Where(e => e.EventTimeUTC >= acdEvent.EventTimeUTC && e.AgentId == acdEvent.AgentId && WorkTimerEndEvents.Contains(e.EventType))
+          .OrderBy(e => e.EventTimeUTC).FirstOrDefault();
       }
       if (endEvent != null)
       {

@@ -26,11 +26,11 @@ namespace MiVBCommon
 
             foreach (var smdrEvent in events)
             {
-                ProcessSMDREvent(config, call, smdrEvent, curExtParticipantId);
+                ProcessSMDREvent(config, call, smdrEvent, ref curExtParticipantId);
             }
         }
 
-        public static void ProcessSMDREvent(IConfigProvider config, Call call, SMDREvent smdrEvent, string curExtParticipantId)
+        public static void ProcessSMDREvent(IConfigProvider config, Call call, SMDREvent smdrEvent, ref string curExtParticipantId)
         {
             #region Extract Event Metadata
 

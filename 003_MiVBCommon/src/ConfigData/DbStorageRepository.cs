@@ -41,7 +41,7 @@ namespace MiVBCommon.ConfigData
         public void SaveSnapshot<T>(T data)
         {
             var name = GetRecordName<T>();
-            SaveObjectToDb(name, data);
+            lock (contextLock) SaveObjectToDb(name, data);
         }
 
         public void SaveSnapshot<T>(T data, params string[] sourcePath)
@@ -49,7 +49,7 @@ namespace MiVBCommon.ConfigData
             // Path.Combine joins the parts with the platform separator, so "a","b" gives "a\b" on
             // Windows; the same parts must be passed to read the record back.
             var name = Path.Combine(sourcePath);
-            SaveObjectToDb(name, data);
+            lock (contextLock) SaveObjectToDb(name, data);
         }
 
         public T GetSnapshot<T>()
@@ -80,7 +80,7 @@ namespace MiVBCommon.ConfigData
         }
 
         /// <summary>
-        /// This path does not take contextLock, unlike loading.
+        /// Callers hold contextLock, as loading does, since both share one context.
         /// </summary>
         private void SaveObjectToDb<T>(string name, T data)
         {
@@ -108,12 +108,13 @@ namespace MiVBCommon.ConfigData
             catch(Exception)
             {
                 // If serializing or inserting fails, the renamed record gets its original name
-                // back, so the current snapshot is not lost.
+                // back, so the current snapshot is not lost, and the failure is rethrown.
                 if (record != null)
                 {
                     record.Name = name;
                     SMDRdb.UpsertRecord(Context, record);
                 }
+                throw;
             }
         }
 

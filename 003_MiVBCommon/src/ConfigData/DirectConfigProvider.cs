@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using MiVBCommon.ConfigData;
@@ -13,10 +14,11 @@ namespace MiVBCommon.ConfigData
         private readonly IConfigData[] configData;
         private readonly System.Diagnostics.TraceSource traceSource;
         /// <summary>
+        /// Keyed by element type and source, and concurrent since the sources are read in parallel.
         /// Each value holds the time it was stored (UTC, from DateTimeProvider) and the list, which
         /// is boxed as object because the type varies per key.
         /// </summary>
-        private Dictionary<Type, Tuple<DateTime, object>> cache = new Dictionary<Type, Tuple<DateTime, object>>();
+        private ConcurrentDictionary<Tuple<Type, object>, Tuple<DateTime, object>> cache = new ConcurrentDictionary<Tuple<Type, object>, Tuple<DateTime, object>>();
 
         /// <summary>
         /// This is measured in seconds.
@@ -297,7 +299,7 @@ namespace MiVBCommon.ConfigData
             List<T> entries = new List<T>();
             try
             {
-                foreach (IEnumerable<T> items in ConfigHelper.ForEachConfigSource<IConfigData<T>, T>(configData, cfg => GetCachedList(() => cfg.Get())))
+                foreach (IEnumerable<T> items in ConfigHelper.ForEachConfigSource<IConfigData<T>, T>(configData, cfg => GetCachedList(cfg, () => cfg.Get())))
                 {
                     if (items != null && items.Any())
                     {
@@ -383,14 +385,15 @@ namespace MiVBCommon.ConfigData
             return results;
         }
 
-        private List<T> GetCachedList<T>(Func<List<T>> getMethod)
+        private List<T> GetCachedList<T>(object source, Func<List<T>> getMethod)
         {
             DateTime now = AgentPluginCommon.DateTimeProvider.UtcNow;
+            var key = Tuple.Create(typeof(T), source);
 
-            // Cached lists are keyed by element type only, and the same list instance is handed
-            // back to every caller while the entry is at most cacheTimeout seconds old. An entry
-            // stored at 12:00:00 is served until 12:05:00 and reloaded after that.
-            if (cache.TryGetValue(typeof(T), out Tuple<DateTime, object> item))
+            // Cached lists are keyed by element type and source, and the same list instance is
+            // handed back to every caller while the entry is at most cacheTimeout seconds old. An
+            // entry stored at 12:00:00 is served until 12:05:00 and reloaded after that.
+            if (cache.TryGetValue(key, out Tuple<DateTime, object> item))
                 if (now.Subtract(item.Item1).TotalSeconds <= cacheTimeout)
                     return (List<T>)item.Item2;
 
@@ -398,7 +401,7 @@ namespace MiVBCommon.ConfigData
             // A null result is not cached, so the next call asks the source again instead of
             // serving null for five minutes.
             if (result != null)
-                cache[typeof(T)] = new Tuple<DateTime, object>(now, result);
+                cache[key] = new Tuple<DateTime, object>(now, result);
 
             return result;
         }

@@ -204,7 +204,8 @@ namespace MiVBCommon.ConfigData
                 };
                 var response = await GetRequestAsync("/npm-admin/gotoCallDirectorCallFlow.do", mailboxData).ConfigureAwait(false);
 
-                var match = CallFlowJSRegex.Match(response);
+                // A failed request gives null, which matches nothing.
+                var match = CallFlowJSRegex.Match(response ?? string.Empty);
                 if (match != null && match.Success)
                 {
                     // The call flow script depends on the hashtable helper and the defaults, so
@@ -331,7 +332,7 @@ namespace MiVBCommon.ConfigData
                 };
                 var editMailbox = await GetRequestAsync("/npm-admin/editMailbox.do", mailboxData).ConfigureAwait(false);
                 HtmlDocument doc = new HtmlDocument();
-                doc.LoadHtml(editMailbox);
+                doc.LoadHtml(editMailbox ?? string.Empty);
                 var attendantExtension = doc.DocumentNode.SelectSingleNode("//input[@name='attendantExtension']");
                 // Null when the edit page has no attendantExtension input.
                 mailbox.AttendantExtension = attendantExtension?.GetAttributeValue("value", null);
@@ -623,7 +624,7 @@ namespace MiVBCommon.ConfigData
                 var reportResult = await RequestAsync("/npm-admin/dwr/exec/ConfigUtils.GetSystemConfigReportData.dwr", HttpMethod.Post, content).ConfigureAwait(false);
                 // The reply is script text; the report is the escaped string assigned to s0, and
                 // the greedy group runs to the last quote-semicolon on that line.
-                var match = SystemConfigJSRegex.Match(reportResult);
+                var match = SystemConfigJSRegex.Match(reportResult ?? string.Empty);
                 if (match != null && match.Success)
                 {
                     string report = match.Groups[1].Value;

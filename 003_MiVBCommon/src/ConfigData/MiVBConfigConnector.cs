@@ -52,9 +52,9 @@ namespace MiVBCommon.ConfigData
         /// </summary>
         readonly Dictionary<string, string> cookieContainer;
         /// <summary>
-        /// Not thread-safe; GetTimingTracker and Cleanup both touch it without a lock.
+        /// Concurrent, since exports on several threads ask for trackers at once.
         /// </summary>
-        private readonly Dictionary<string, TimingTracker> timingTrackers = new Dictionary<string, TimingTracker>();
+        private readonly ConcurrentDictionary<string, TimingTracker> timingTrackers = new ConcurrentDictionary<string, TimingTracker>();
         private readonly object sessionLock = new object();
         private readonly object cookieLock = new object();
 
@@ -137,7 +137,7 @@ namespace MiVBCommon.ConfigData
             // Creates trackers on first use, so the timing log only lists steps that actually ran.
             if (!timingTrackers.ContainsKey(name))
             {
-                timingTrackers[name] = new TimingTracker();
+                timingTrackers.TryAdd(name, new TimingTracker());
             }
             return timingTrackers[name];
         }
@@ -671,7 +671,9 @@ namespace MiVBCommon.ConfigData
                     wc.Dispose();
                 }
             };
-            return wc.DownloadString(new Uri(baseAddress, exportPath));
+            // The completion handler fires only for asynchronous downloads, so the client is
+            // disposed here.
+            using (wc) return wc.DownloadString(new Uri(baseAddress, exportPath));
         }
 
         private static string[] ParseCSV(string csv)
@@ -709,9 +711,9 @@ namespace MiVBCommon.ConfigData
             {
                 return cachedResult;
             }
-            // The empty list is cached before parsing, so another caller with the same key may get
-            // it while still partly filled. If parsing throws, the empty list stays cached.
-            parseCache[cacheTitle] = cachedResult = new List<string[]>();
+            // The list is cached only once the whole table is parsed, so no caller gets it partly
+            // filled, and nothing is cached when parsing throws.
+            cachedResult = new List<string[]>();
 
             var columnCount = columnNames.Count;
             // CR LF line ends are taken as LF, so no '\r' stays on a line's last field.
@@ -764,6 +766,7 @@ namespace MiVBCommon.ConfigData
                     cachedResult.Add(vals);
                 } 
             }
+            parseCache[cacheTitle] = cachedResult;
             return cachedResult;
         }
 

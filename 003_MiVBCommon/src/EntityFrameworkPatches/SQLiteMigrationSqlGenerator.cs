@@ -29,7 +29,7 @@ namespace MiVBCommon.EntityFrameworkPatches
                     case CreateIndexOperation ciop:
                         yield return new MigrationStatement
                         {
-                            Sql = "CREATE INDEX " + Escape(ciop.Name) + " ON " + Escape(ciop.Table) + "(" + string.Join(", ", ciop.Columns.Select(Escape)) + ")"
+                            Sql = "CREATE " + (ciop.IsUnique ? "UNIQUE " : "") + "INDEX " + Escape(ciop.Name) + " ON " + Escape(ciop.Table) + "(" + string.Join(", ", ciop.Columns.Select(Escape)) + ")"
                         };
                         break;
                     case SqlOperation sop:

@@ -16,31 +16,31 @@ namespace MiVBCommon.ConfigData.DataObjects
         public string PrimaryAgentSkillGroup { get; set; }
 
         /// <summary>
-        /// Form labels are the literal field names of the view and must match it exactly; their
-        /// numbering does not line up with the property names.
+        /// Form labels are the literal field names of the view and must match it exactly, as
+        /// ConfigConnector.GetPathList reads them.
         /// </summary>
-        [FormField("Overflow 1 Agent Skill Group Overflow Timer Minutes")]
+        [FormField("Primary Agent Skill Group Overflow Timer Minutes")]
         public long PrimaryOverflowTimerMinutes { get; set; }
 
-        [FormField("Overflow 1 Agent Skill Group Overflow Timer Seconds")]
+        [FormField("Primary Agent Skill Group Overflow Timer Seconds")]
         public long PrimaryOverflowTimerSeconds { get; set; }
 
-        [FormField("Overflow 2 Agent Skill Group ID")]
+        [FormField("Overflow 1 Agent Skill Group ID")]
         public string Overflow1AgentSkillGroup { get; set; }
 
-        [FormField("Overflow 2 Agent Skill Group Overflow Timer Minutes")]
+        [FormField("Overflow 1 Agent Skill Group Overflow Timer Minutes")]
         public long Overflow1OverflowTimerMinutes { get; set; }
 
-        [FormField("Overflow 2 Agent Skill Group Overflow Timer Seconds")]
+        [FormField("Overflow 1 Agent Skill Group Overflow Timer Seconds")]
         public long Overflow1OverflowTimerSeconds { get; set; }
 
-        [FormField("Overflow 3 Agent Skill Group ID")]
+        [FormField("Overflow 2 Agent Skill Group ID")]
         public string Overflow2AgentSkillGroup { get; set; }
 
-        [FormField("Overflow 3 Agent Skill Group Overflow Timer Minutes")]
+        [FormField("Overflow 2 Agent Skill Group Overflow Timer Minutes")]
         public long Overflow2OverflowTimerMinutes { get; set; }
 
-        [FormField("Overflow 3 Agent Skill Group Overflow Timer Seconds")]
+        [FormField("Overflow 2 Agent Skill Group Overflow Timer Seconds")]
         public long Overflow2OverflowTimerSeconds { get; set; }
 
         [FormField("Overflow 3 Agent Skill Group ID")]

@@ -44,8 +44,8 @@ namespace MiVBCommon.ConfigData.MiXML
             // array is returned.
             ThrowIfError(response);
             var result = new JArray();
-            // The loop ends at the first result other than success. Results from getNextTuple are
-            // never passed to ThrowIfError.
+            // The loop ends at the first result other than success; past the last row that is
+            // record-not-found, and any other result from getNextTuple throws.
             while (response.result == Result.MimaRCSuccess)
             {
                 var row = new JObject();
@@ -66,6 +66,7 @@ namespace MiVBCommon.ConfigData.MiXML
                 // The next row is requested by sending the whole current row back as name/value
                 // pairs.
                 response = client.getNextTuple(sessionId, viewId, NextMarker(response.tuple));
+                ThrowIfError(response);
             }
             return result;
         }
