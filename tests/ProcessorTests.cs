@@ -189,6 +189,15 @@ namespace Tests
 
             Assert.Equal(SMDREvent.CurrentSchemaVersion, db.GetRecords<SMDREvent>().Single().SchemaVersion);
             Assert.Equal(SMDREvent.CurrentSchemaVersion, db.GetRecord<SystemConfig>(SystemConfig.ConfigId).CurrentSMDREventSchema);
+
+            // A batch that fails to save keeps its rows, and the migration still ends.
+            db.UpsertRecord(config);
+            var parsed = db.GetRecords<SMDREvent>().Single();
+            parsed.SchemaVersion--;
+            db.UpsertRecord(parsed);
+            db.ProcessTransaction(context => context.Database.ExecuteSqlCommand("CREATE TRIGGER Refuse BEFORE UPDATE ON SMDREvents BEGIN SELECT RAISE(ABORT, 'refused'); END"));
+            Assert.True(System.Threading.Tasks.Task.Run(() => processor.MigrateData(CancellationToken.None)).Wait(30000));
+            Assert.Equal(SMDREvent.CurrentSchemaVersion - 1, db.GetRecords<SMDREvent>().Single().SchemaVersion);
         }
 
         [Fact]

@@ -116,10 +116,8 @@ namespace SMDRProcessor
 
         public void Stop()
         {
-            DisconnectSMDR();
-            DisconnectACD();
-
-            // Each thread gets up to 30 seconds to see its cancellation before being aborted.
+            // Each thread gets up to 30 seconds to see its cancellation before being aborted. The
+            // server check stops first, so it can't connect clients again once they are dropped.
             if (serverCheckThread != null)
             {
                 serverCheckTokenSource.Cancel();
@@ -134,6 +132,9 @@ namespace SMDRProcessor
                 // finished Thread cannot be started again.
                 serverCheckThread = null;
             }
+
+            DisconnectSMDR();
+            DisconnectACD();
 
             if (migrationThread != null)
             {
@@ -501,6 +502,9 @@ namespace SMDRProcessor
                             catch (Exception eRange)
                             {
                                 logger.ErrorFormat("Exception while migrating {0} for range {1} - {2}: {3}", eventType, rawEventIds[rangeStart].ToString(), rawEventIds[rangeEnd].ToString(), eRange.ToString());
+
+                                // The batch keeps its earlier rows, and the next batch follows.
+                                rangeStart = rangeEnd + 1;
                             }
                         }
                     }
