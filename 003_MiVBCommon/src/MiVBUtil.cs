@@ -184,7 +184,7 @@ namespace MiVBCommon
                 var systemConfig = smdrDb.GetRecord<SystemConfig>(ctx, 1);
                 if (systemConfig != null && !string.IsNullOrEmpty(systemConfig.ServerBlacklist))
                 {
-                    var blacklist = systemConfig.ServerBlacklist.Split(',');
+                    var blacklist = systemConfig.ServerBlacklist.Split(',').Select(s => s.Trim());
                     newServers = newServers.Except(blacklist).ToList();
                 }
 

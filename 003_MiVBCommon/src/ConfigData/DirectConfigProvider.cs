@@ -67,6 +67,9 @@ namespace MiVBCommon.ConfigData
             List<UserConfig> users = GetUsers();
             List<AgentConfig> agents = GetConfigResults<AgentConfig>();
             List<AgentConfig> matches = new List<AgentConfig>();
+            // Either list unread gives null, as GetAgentList does.
+            if (users == null || agents == null)
+                return null;
 
             foreach (AgentConfig agent in agents)
             {
@@ -369,9 +372,11 @@ namespace MiVBCommon.ConfigData
         private List<ICollection<TParent>> GetConfigMembersResults<TMember, TParent>()
             where TMember : IConfigDataObject<TMember>, new() where TParent : IConfigDataObject<TParent>, new()
         {
-            // This is null if reading the member list failed, and then Select throws.
+            // This is null if reading the member list failed, and then no members are read.
             // The sources match members on the group's own id, not its "node:id" unique id.
-            List<string> ids = this.GetConfigResults<TMember>().Select(a => a.Id).ToList();
+            List<string> ids = this.GetConfigResults<TMember>()?.Select(a => a.Id).ToList();
+            if (ids == null)
+                return null;
             var results = new List<ICollection<TParent>>();
             foreach (string id in ids)
             {

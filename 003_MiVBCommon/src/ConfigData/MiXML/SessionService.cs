@@ -100,7 +100,10 @@ lcZGruDmZccm9IhoHenyZcC4HYe8LK0y+cbIHwVqv62TXAA=
         public void Initialize()
         {
             // The client is created here, not in the constructor, so disposing before Initialize
-            // skips the logout through the null check.
+            // skips the logout through the null check. A second call replaces the client and the
+            // keep-alive timer of the first.
+            keepaliveTimer?.Dispose();
+            client?.Dispose();
             client = new ss { Url = mixmlServiceUrl };
             string certificate;
             var response = client.Login(loginRequest.CommandId,
@@ -154,16 +157,15 @@ lcZGruDmZccm9IhoHenyZcC4HYe8LK0y+cbIHwVqv62TXAA=
                 // Free managed resources here
                 try
                 {
+                    // might be NULL; stopped first, so a failed logout leaves no tickles running
+                    keepaliveTimer?.Dispose();
                     // Client might not be initialized
                     client?.Logout(sessionId, CommandId());
-                    // might be NULL
-                    keepaliveTimer?.Dispose();
                     logger?.Debug("Disposing MiXML Session Service instance");
                 }
                 catch (Exception e)
                 {
-                    // Exceptions are logged and not rethrown, so Dispose does not throw. If Logout
-                    // throws, the timer dispose above it is also skipped.
+                    // Exceptions are logged and not rethrown, so Dispose does not throw.
                     logger?.ErrorFormat("Exception disposing MiXML Session Service instance: {0}", e.ToString());
                 }
             }
