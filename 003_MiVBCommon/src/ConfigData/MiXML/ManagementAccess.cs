@@ -45,7 +45,7 @@ namespace MiVBCommon.ConfigData.MiXML
             ThrowIfError(response);
             var result = new JArray();
             // The loop ends at the first result other than success; past the last row that is
-            // record-not-found, and any other result from getNextTuple throws.
+            // record-not-found, which ends the view quietly, and any other result throws.
             while (response.result == Result.MimaRCSuccess)
             {
                 var row = new JObject();
@@ -66,7 +66,7 @@ namespace MiVBCommon.ConfigData.MiXML
                 // The next row is requested by sending the whole current row back as name/value
                 // pairs.
                 response = client.getNextTuple(sessionId, viewId, NextMarker(response.tuple));
-                ThrowIfError(response);
+                if (response.result != Result.MimaRCRecordNotFound) ThrowIfError(response);
             }
             return result;
         }
