@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using AgentPluginCommon.Utilities;
 
 namespace MiVBCommon
 {
@@ -66,7 +67,7 @@ namespace MiVBCommon
             foreach (var r in foundRanges.FindAll(r => r.Start < remaining.End && r.End > remaining.Start))
             {
                 if (r.Start > remaining.Start) resultRanges.Add(new DateTimeRange(remaining.Start, r.Start));
-                if (r.End < remaining.End) remaining = new DateTimeRange(r.End > remaining.Start ? r.End : remaining.Start, remaining.End);
+                if (r.End < remaining.End) remaining = new DateTimeRange(Util.MaxDate(r.End, remaining.Start), remaining.End);
                 else remaining = new DateTimeRange(remaining.End, remaining.End);
             }
             if (remaining.Start < remaining.End) resultRanges.Add(remaining);
