@@ -106,15 +106,13 @@ namespace AgentCommon
 		{
 			get
 			{
-				int total = SampleCount;
-
 				// This is the rank of the median sample: 5 samples give the 3rd, and 4 samples
 				// also give the 3rd.
-				int half = total / 2 + 1;
+				int half = SampleCount / 2 + 1;
 
 				int sum = 0;
 
-				for (int i = 0; i < 63; i++)
+				for (int i = 0; i < times.Length; i++)
 				{
 					sum += times[i];
 
@@ -212,19 +210,19 @@ namespace AgentCommon
 			{
 				int shift = 0;
 
-				int mask = 32;
+				int step = 32;
 
-				while (mask > 0)
+				while (step > 0)
 				{
-					ulong shifted = value >> mask;
+					ulong shifted = value >> step;
 
 					if (shifted != 0)
 					{
-						shift += mask;
+						shift += step;
 						value = shifted;
 					}
 
-					mask >>= 1;
+					step >>= 1;
 				}
 
 				return shift;
