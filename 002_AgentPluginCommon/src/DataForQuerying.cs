@@ -115,12 +115,12 @@ namespace AgentPluginCommon
         {
             // This generates generically named columns. It's OK to always be called as a name
             // will only be added if a fact is missing its ColumnDefinition.
-            var col_names = facts.Where(f => string.IsNullOrEmpty(f.Item2.ColumnDefinition));
-            foreach (var col_name in col_names)
+            var unnamedFacts = facts.Where(f => string.IsNullOrEmpty(f.Item2.ColumnDefinition));
+            foreach (var fact in unnamedFacts)
             {
                 // Facts without a ColumnDefinition are named from their index, so index 3 gives
                 // "summaryFact3". This changes the shared DataFact objects.
-                col_name.Item2.ColumnDefinition = "summaryFact" + col_name.Item1;
+                fact.Item2.ColumnDefinition = "summaryFact" + fact.Item1;
             }
         }
     }

@@ -122,11 +122,11 @@ namespace AgentCommon
         client.Headers["X-CydeTro-Credentials"] = Environment.GetEnvironmentVariable("Credentials");
         client.Headers[HttpRequestHeader.Accept] = "application/xml";
         var nc = new NameValueCollection() { { "container", container } };
-        var json = client.UploadValues(
+        var responseData = client.UploadValues(
                               Environment.GetEnvironmentVariable("RESTEndpoint") +
                               "/Agents/" + Environment.GetEnvironmentVariable("AgentGuid") +
                               "/StorageAccessTokens", nc);
-        var response = StorageAccessTokenResponse.FromXml(json);
+        var response = StorageAccessTokenResponse.FromXml(responseData);
         return response.signature;
       }
     }

@@ -46,19 +46,19 @@ namespace AgentPluginCommon.Config
 
         static T LoadObjectFromFile<T>(string file)
         {
-            T obj;
+            T result;
             // A missing file gives default(T) rather than an exception.
             if (File.Exists(file))
             {
                 using (StreamReader reader = File.OpenText(file))
                 {
                     JsonSerializer serializer = new JsonSerializer();
-                    obj = (T)serializer.Deserialize(reader, typeof(T));
+                    result = (T)serializer.Deserialize(reader, typeof(T));
                 }
             }
             else return default(T);
 
-            return obj;
+            return result;
         }
 
         static void SaveObjectToFile<T>(string file, T data)
@@ -66,9 +66,9 @@ namespace AgentPluginCommon.Config
             System.IO.Directory.CreateDirectory(Path.GetDirectoryName(file));
             // The previous file is moved aside first so it can be put back if writing fails, and the
             // failure is then rethrown. After a successful write, the .bak copy remains.
-            string tempFile = file + ".bak";
-            if (File.Exists(tempFile)) File.Delete(tempFile);
-            if (File.Exists(file)) File.Move(file, tempFile);
+            string backupFile = file + ".bak";
+            if (File.Exists(backupFile)) File.Delete(backupFile);
+            if (File.Exists(file)) File.Move(file, backupFile);
             try
             {
                 using (StreamWriter writer = File.CreateText(file))
@@ -80,7 +80,7 @@ namespace AgentPluginCommon.Config
             catch (Exception)
             {
                 if (File.Exists(file)) File.Delete(file);
-                if (File.Exists(tempFile)) File.Move(tempFile, file);
+                if (File.Exists(backupFile)) File.Move(backupFile, file);
                 throw;
             }
         }

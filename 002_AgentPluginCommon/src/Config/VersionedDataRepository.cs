@@ -192,14 +192,14 @@ namespace AgentPluginCommon.Config
       {
         // If every version is retracted, no comparison is made and a new version is simply
         // appended.
-        var value2 = GetActive(existingList);
-        if (value2 != null)
+        var activeVersion = GetActive(existingList);
+        if (activeVersion != null)
         {
           // Backfill runs before the equality check, so older versions get the new schema fields
           // even when the value is unchanged.
           BackfillProperties(existingList, value);
 
-          if (equalityCompare(value2.Value, value))
+          if (equalityCompare(activeVersion.Value, value))
           {
             return false; //Same value, no need to update the list.
           }
@@ -209,11 +209,11 @@ namespace AgentPluginCommon.Config
           {
             // Replace mode drops the old version, so the history keeps no trace of it. Add mode
             // keeps it and closes it at the given time.
-            existingList.Remove(value2);
+            existingList.Remove(activeVersion);
           }
           else
           {
-            value2.RetractTime = time;
+            activeVersion.RetractTime = time;
           }
         }
         // Add the versioned snapshot
@@ -300,10 +300,10 @@ namespace AgentPluginCommon.Config
         var id = kvp.Key;
         if (!knownIds.Contains(id))
         {
-          var value2 = GetActive(kvp.Value);
-          if (value2 != null)
+          var activeVersion = GetActive(kvp.Value);
+          if (activeVersion != null)
           {
-            value2.RetractTime = time;
+            activeVersion.RetractTime = time;
             retracted = true;
           }
         }

@@ -249,9 +249,9 @@ namespace AgentPluginCommon.DataObjects
                     return string.Format("{0} '{1}'", FilterTypeOper(ftype), EscapeSQLString(filterCondition));
                 case FilterType.IN:
                 case FilterType.NIN:
-                    var between1 = filterCondition.Split('\n');
+                    var values = filterCondition.Split('\n');
                     return string.Format("{0} ('{1}')",
-                        FilterTypeOper(ftype), string.Join("','", Array.ConvertAll(between1, e => EscapeSQLString(e))));
+                        FilterTypeOper(ftype), string.Join("','", Array.ConvertAll(values, e => EscapeSQLString(e))));
                 default:
                     throw new ArgumentException("Unknown filter type", "ftype");
             }
