@@ -57,9 +57,9 @@ namespace AgentPluginCommon.DataObjects
 		/// <summary>
 		/// Low 8 bits hold the base index, so 0x2A05 gives 5.
 		/// </summary>
-		public static int BaseIndex(int num)
+		public static int BaseIndex(int dimensionIndex)
 		{
-			return num & 0xff;
+			return dimensionIndex & 0xff;
 		}
 
 		/// <summary>
