@@ -262,12 +262,10 @@ namespace AgentPluginCommon
                 columns.Add(fact.Item2.Name);
             }
 
-            var jResult = new JObject(
+            return new JObject(
                 new JProperty("data", this.dataBuilder),
                 new JProperty("columns", columns)
             );
-
-            return jResult;
         }
     }
 }

@@ -342,8 +342,7 @@ namespace AgentPluginCommon.Config
                   {
                     // Every matching old entry receives the same value as the new object, not a
                     // per-time value.
-                    var val = item.GetValue(value);
-                    prop.SetValue(entry.Value, val);
+                    prop.SetValue(entry.Value, item.GetValue(value));
                   }
                 }
               }

@@ -119,9 +119,7 @@ namespace AgentPluginCommon.RequestHandlers
 				// as UTC.
 				var lastSummaryUpdateEnd = DateTime.SpecifyKind(DateTime.Parse(lastUpdateInfo.Split(';')[0], Util.invc), DateTimeKind.Utc);
 
-				var value = helper.GetSummaryUpdateStart(new UtcDateTime(lastSummaryUpdateEnd), updateWindow);
-
-				lastUpdateMax = value.Value;
+				lastUpdateMax = helper.GetSummaryUpdateStart(new UtcDateTime(lastSummaryUpdateEnd), updateWindow).Value;
 			}
 			else
 			{

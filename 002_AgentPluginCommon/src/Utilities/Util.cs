@@ -586,8 +586,7 @@ namespace AgentPluginCommon.Utilities
             {
                 throw new ArgumentException("The specified filter is not a valid dimension", "dims");
             }
-            var fd = new FilterDefinition(filter, tuple.Item2, filter.FilterConditionPlain);
-            return fd;
+            return new FilterDefinition(filter, tuple.Item2, filter.FilterConditionPlain);
         }
 
         /// <summary>
@@ -597,8 +596,7 @@ namespace AgentPluginCommon.Utilities
         {
             foreach (var t in facts)
             {
-                int i = t.Item1;
-                if (i == factIndex) return t.Item2;
+                if (t.Item1 == factIndex) return t.Item2;
             }
             return null;
         }
@@ -608,8 +606,7 @@ namespace AgentPluginCommon.Utilities
         /// </summary>
         public static DateTime RoundToHourFloor(this DateTime dt)
         {
-            var date = dt.Date;
-            return date.AddHours(dt.TimeOfDay.Hours);
+            return dt.Date.AddHours(dt.TimeOfDay.Hours);
         }
 
         /// <summary>
@@ -618,8 +615,7 @@ namespace AgentPluginCommon.Utilities
         /// </summary>
         public static DateTime RoundToHourCeil(this DateTime dt)
         {
-            var date = dt.Date;
-            return date.AddHours(dt.TimeOfDay.Hours + 1);
+            return dt.Date.AddHours(dt.TimeOfDay.Hours + 1);
         }
 
         public static DateTime RoundToSecondFloor(this DateTime dt)
@@ -645,8 +641,7 @@ namespace AgentPluginCommon.Utilities
         public static TimeZoneInfo GetTimeZoneInfo(string timeZone)
         {
             // A null id means UTC. An unknown id throws TimeZoneNotFoundException.
-            var tzinfo = timeZone == null ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(timeZone);
-            return tzinfo;
+            return timeZone == null ? TimeZoneInfo.Utc : TimeZoneInfo.FindSystemTimeZoneById(timeZone);
         }
 
         /// <summary>
@@ -734,43 +729,36 @@ namespace AgentPluginCommon.Utilities
                 if (Regex.IsMatch(callerId, "^\\+1\\d{3}"))
                 {
                     //This is the generic form for american country code +1 and three digit phone numbers
-                    var trimCallerId = callerId.Substring(2, 3);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(2, 3);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+61\\d{1}"))
                 {
                     //ITU country code +61
-                    var trimCallerId = callerId.Substring(3, 1);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(3, 1);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+64\\d{2}"))
                 {
                     //relies upon country code 64
-                    var trimCallerId = callerId.Substring(3, 2);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(3, 2);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+441\\d1"))
                 {
                     //For United Kingdom, it is caused by complications with a geographic area caused by a geographic area and population density
-                    var trimCallerId = callerId.Substring(3, 3);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(3, 3);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+4411\\d"))
                 {
                     //This is the case where the area ends up having a third length digit because of the population density
-                    var trimCallerId = callerId.Substring(3, 3);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(3, 3);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+441\\d{3}"))
                 {
-                    var trimCallerId = callerId.Substring(3, 4);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(3, 4);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+442\\d{1}"))
                 {
                     //Next set continues onto the non-legacy 04 or 044 dialing formats from British Telecom
-                    var trimCallerId = callerId.Substring(3, 2);
-                    areaCode = trimCallerId;
+                    areaCode = callerId.Substring(3, 2);
                 }
             }
             return areaCode;
@@ -790,20 +778,17 @@ namespace AgentPluginCommon.Utilities
                 if (Regex.IsMatch(callerId, "^\\+[17]"))
                 {
                     //Starts with country code 1
-                    var trimCallerId = callerId.Substring(1, 1);
-                    countryCode = trimCallerId;
+                    countryCode = callerId.Substring(1, 1);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+(?:2[1234569]|3[578]|42|5[09]|6[789]|8[0578]|9[679])"))
                 {
                     //goes off three digit country code
-                    var trimCallerId = callerId.Substring(1, 3);
-                    countryCode = trimCallerId;
+                    countryCode = callerId.Substring(1, 3);
                 }
                 else if (Regex.IsMatch(callerId, "^\\+[2345689]"))
                 {
                     //Starts with country code 2345689
-                    var trimCallerId = callerId.Substring(1, 2);
-                    countryCode = trimCallerId;
+                    countryCode = callerId.Substring(1, 2);
                 }
             }
             
