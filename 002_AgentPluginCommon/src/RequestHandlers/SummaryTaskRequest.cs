@@ -86,7 +86,7 @@ namespace AgentPluginCommon.RequestHandlers
 				// Example: today 2024-05-20 with stop 2024-03-10 gives 2024-04-20, then
 				// 2024-03-20, then clamps to 2024-03-10 and stops.
 				updateDateTime = GetNextDate(updateDateTime, stopDate);
-				var task = updater.Run(this, (UtcDateTime)updateDateTime, (UtcDateTime?)endTime, initialUpdate, cancellationToken);
+				var task = updater.Run(this, updateDateTime, endTime, initialUpdate, cancellationToken);
 				endTime = updateDateTime;
 
 				await task.ConfigureAwait(false);
@@ -110,7 +110,7 @@ namespace AgentPluginCommon.RequestHandlers
 		{
 			var helper = AgentPluginFactory.CreateHelper(connectionInfo, logger);
 
-			var lastUpdateMax = DateTimeProvider.UtcNow.Date.AddYears(-3); ;
+			var lastUpdateMax = DateTimeProvider.UtcNow.Date.AddYears(-3);
 
 			//check if the table exists or not
 			if (!string.IsNullOrEmpty(lastUpdateInfo))
