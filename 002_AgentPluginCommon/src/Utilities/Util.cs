@@ -857,14 +857,14 @@ namespace AgentPluginCommon.Utilities
             {
                 var startTimeUnnormalized = Util.ConvertDateTime(timezone, start).Date;
                 // Days wholly inside the range count as 86400 seconds.
-                var calc = 86400.0;
+                double calc = dayInterval;
                 if (startTimeUnnormalized == startTimeDate && startTimeUnnormalized == endTimeDate)
                 {
                     calc = end.Subtract(start).TotalSeconds;
                 }
                 else if (startTimeUnnormalized == startTimeDate)
                 {
-                    calc = 86400.0 - Util.ConvertDateTime(timezone, start).TimeOfDay.TotalSeconds;
+                    calc = dayInterval - Util.ConvertDateTime(timezone, start).TimeOfDay.TotalSeconds;
                 }
                 else if (startTimeUnnormalized == endTimeDate)
                 {
