@@ -126,8 +126,7 @@ namespace AgentCommon
                               Environment.GetEnvironmentVariable("RESTEndpoint") +
                               "/Agents/" + Environment.GetEnvironmentVariable("AgentGuid") +
                               "/StorageAccessTokens", nc);
-        var response = StorageAccessTokenResponse.FromXml(responseData);
-        return response.signature;
+        return StorageAccessTokenResponse.FromXml(responseData).signature;
       }
     }
   }
