@@ -77,8 +77,8 @@ namespace MiVBCommon.ConfigData
             }
             // Matching ignores case, so "yes", "On" and "TRUE" are all true. Surrounding spaces
             // are not trimmed, so " 1" is false.
-            var trimmed = value.ToUpper();
-            if(trimmed == "TRUE" || trimmed == "ON" || trimmed == "1" || trimmed == "YES")
+            var upper = value.ToUpper();
+            if(upper == "TRUE" || upper == "ON" || upper == "1" || upper == "YES")
             {
                 return true;
             }

@@ -128,7 +128,7 @@ namespace MiVBCommon.ConfigData
         /// </summary>
         private async Task LoginAsync()
         {
-            var mailboxData = new Dictionary<string, string>()
+            var loginData = new Dictionary<string, string>()
             {
                 { "subAction", "basicLogin" },
                 { "username", username },
@@ -137,7 +137,7 @@ namespace MiVBCommon.ConfigData
 
             try
             {
-                await PostRequestAsync("/npm-admin/login.do", mailboxData).ConfigureAwait(false);
+                await PostRequestAsync("/npm-admin/login.do", loginData).ConfigureAwait(false);
             }
             catch (System.Net.WebException e) //note this exception indicates that were authenticated.
             {
@@ -197,12 +197,12 @@ namespace MiVBCommon.ConfigData
             return await LoginSession(async () =>
             {
                 Callflow callFlow = null;
-                var mailboxData = new Dictionary<string, string>()
+                var callFlowData = new Dictionary<string, string>()
                 {
                     { "callFlowNumber", id },
                     { "mode", Callflow.TypeToString(type)}
                 };
-                var response = await GetRequestAsync("/npm-admin/gotoCallDirectorCallFlow.do", mailboxData).ConfigureAwait(false);
+                var response = await GetRequestAsync("/npm-admin/gotoCallDirectorCallFlow.do", callFlowData).ConfigureAwait(false);
 
                 // A failed request gives null, which matches nothing.
                 var match = CallFlowJSRegex.Match(response ?? string.Empty);
@@ -210,8 +210,8 @@ namespace MiVBCommon.ConfigData
                 {
                     // The call flow script depends on the hashtable helper and the defaults, so
                     // these run first in the same engine.
-                    var hashScript = await GetRequestAsync("/npm-pwg/js/jsHashtable.js", mailboxData).ConfigureAwait(false);
-                    var configDefaults = await GetRequestAsync("/npm-pwg/js/ivr_xml_defaults.js", mailboxData).ConfigureAwait(false);
+                    var hashScript = await GetRequestAsync("/npm-pwg/js/jsHashtable.js", callFlowData).ConfigureAwait(false);
+                    var configDefaults = await GetRequestAsync("/npm-pwg/js/ivr_xml_defaults.js", callFlowData).ConfigureAwait(false);
                     var configScript = match.Groups[1].Value;
                     var engine = new Engine();
                     engine.Execute(hashScript);
@@ -426,10 +426,10 @@ namespace MiVBCommon.ConfigData
 
         public static List<ICPExtensionConfig> ParseICPExtensions(string nodeId, string report)
         {
-            List<ICPExtensionConfig> icps = new List<ICPExtensionConfig>();
+            List<ICPExtensionConfig> extensions = new List<ICPExtensionConfig>();
             if (report == null)
             {
-                return icps;
+                return extensions;
             }
 
             var icpMatches = ICPListRegex.Matches(report);
@@ -443,22 +443,22 @@ namespace MiVBCommon.ConfigData
                     var extensionMatches = ICPExtensionListRegex.Matches(icpMatches[i].Value);
                     for (int j = 0; j < extensionMatches.Count; j++)
                     {
-                        ICPExtensionConfig icp = new ICPExtensionConfig();
-                        icp.NodeId = nodeId;
-                        icp.LocalOnly = true;
-                        icp.ICPId = id;
-                        icp.Module = extensionMatches[j].Groups["module"]?.Value;
-                        icp.Channel = extensionMatches[j].Groups["channel"]?.Value;
-                        icp.Extension = extensionMatches[j].Groups["ext"]?.Value;
+                        ICPExtensionConfig extension = new ICPExtensionConfig();
+                        extension.NodeId = nodeId;
+                        extension.LocalOnly = true;
+                        extension.ICPId = id;
+                        extension.Module = extensionMatches[j].Groups["module"]?.Value;
+                        extension.Channel = extensionMatches[j].Groups["channel"]?.Value;
+                        extension.Extension = extensionMatches[j].Groups["ext"]?.Value;
                         // The id joins ICP, module and channel, e.g. ICP 1, module 2, channel 5
                         // gives 1:2:5; ParseLines builds ICPExtensionId in this same form.
-                        icp.Id = id + ":" + icp.Module + ":" + icp.Channel;
+                        extension.Id = id + ":" + extension.Module + ":" + extension.Channel;
 
-                        icps.Add(icp);
+                        extensions.Add(extension);
                     }
                 }
             }
-            return icps;
+            return extensions;
         }
         #endregion
 

@@ -792,11 +792,11 @@ namespace MiVBCommon.ConfigData
                     var nameAttribute = n.Attributes["fieldName"];
                     if (nameAttribute != null)
                     {
-                        var f = fieldNames.IndexOf(nameAttribute.Value);
+                        var fieldIndex = fieldNames.IndexOf(nameAttribute.Value);
 
-                        if (f != -1)
+                        if (fieldIndex != -1)
                         {
-                            fieldIds[f] = int.Parse(n.Attributes["fieldId"].Value);
+                            fieldIds[fieldIndex] = int.Parse(n.Attributes["fieldId"].Value);
                         }
                     }
                 }

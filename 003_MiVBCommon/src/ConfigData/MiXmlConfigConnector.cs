@@ -332,11 +332,11 @@ namespace MiVBCommon.ConfigData
                 var values = new string[columnNames.Count];
                 for (var i = 0; i < values.Length; i++)
                 {
-                    if(managementEntry.TryGetValue(columnNames[i], out var ouput))
+                    if(managementEntry.TryGetValue(columnNames[i], out var value))
                     {
                         // The explicit string cast turns a JSON number or boolean into its text
                         // form.
-                        values[i] = (string) ouput;
+                        values[i] = (string) value;
                     }
                 }
                 rval.Add(values);

@@ -561,7 +561,7 @@ namespace MiVBCommon.ConfigData
 				GetParticipant<TrunkConfig>(participantId, time, exclusions, ParticipantType.TrunkCO, ParticipantType.TrunkNonCO, ParticipantType.PrivateTrunk, ParticipantType.PublicTrunk);
 		}
 
-		private IConfigParticipant ResolveFirstParticipanByDirectoryNumber(string participantId, DateTime? time, params ParticipantType[] exclusions)
+		private IConfigParticipant ResolveFirstParticipantByDirectoryNumber(string participantId, DateTime? time, params ParticipantType[] exclusions)
 		{
 			return
 				GetParticipantByDirectoryNumber<AgentConfig>(participantId, time, exclusions, ParticipantType.Agent) ??
@@ -590,7 +590,7 @@ namespace MiVBCommon.ConfigData
 			var directory = GetParticipant<DirectoryConfig>(participantId, time, exclusions, ParticipantType.Directory);
 			var directoryNumber = directory?.DirectoryNumber;
 			if (directoryNumber != null)
-				return ResolveFirstParticipanByDirectoryNumber(directoryNumber, time, exclusions);
+				return ResolveFirstParticipantByDirectoryNumber(directoryNumber, time, exclusions);
 
 			return null;
 		}

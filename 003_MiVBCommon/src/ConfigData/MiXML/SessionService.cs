@@ -105,14 +105,14 @@ lcZGruDmZccm9IhoHenyZcC4HYe8LK0y+cbIHwVqv62TXAA=
             keepaliveTimer?.Dispose();
             client?.Dispose();
             client = new ss { Url = mixmlServiceUrl };
-            string certificate;
+            string serverCertificate;
             var response = client.Login(loginRequest.CommandId,
                                         loginRequest.MivbServerAddress,
                                         loginRequest.MixmlUsername,
                                         loginRequest.MixmlPassword,
                                         loginRequest.Version,
                                         loginRequest.Certificate,
-                                        out certificate);
+                                        out serverCertificate);
             // Any result other than success throws before sessionId is set or the timer is
             // created.
             if (response.result != Result1.MissRCSuccess)
