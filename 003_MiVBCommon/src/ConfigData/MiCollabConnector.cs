@@ -103,8 +103,7 @@ namespace MiVBCommon.ConfigData
                         request.Content = content;
                     }
                     var response = await client.SendAsync(request).ConfigureAwait(false);
-                    var body = response.Content.ReadAsStringAsync().Result;
-                    return body;
+                    return response.Content.ReadAsStringAsync().Result;
                 }
             }
             catch (Exception e)

@@ -256,9 +256,9 @@ namespace MiVBCommon.ConfigData
                         {
                             // The wait grows linearly, e.g. 300 s on the first retry and 600 s on
                             // the second, all while holding sessionLock.
-                            logger.WarnFormat("Session invalid, retrying login in {0} seconds.  Retry Count {1}", ((int)(retriesMade + 1) * Math.Round((double)retryWaitLengthMS / 1000)).ToString(), retriesMade.ToString());
+                            logger.WarnFormat("Session invalid, retrying login in {0} seconds.  Retry Count {1}", ((retriesMade + 1) * Math.Round((double)retryWaitLengthMS / 1000)).ToString(), retriesMade.ToString());
                             Logout();
-                            Thread.Sleep((int)(retriesMade + 1) * retryWaitLengthMS);
+                            Thread.Sleep((retriesMade + 1) * retryWaitLengthMS);
                             Login();
                             retriesMade++;
                         }
@@ -852,22 +852,19 @@ namespace MiVBCommon.ConfigData
         protected override List<string[]> LoadNetworkElementConfig(List<string> columnNames)
         {
             var rawData = GetNetworkElementConfig();
-            var parsed = this.ParseTable(rawData, "Network Elements", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Network Elements", columnNames);
         }
 
         protected override List<string[]> LoadSystemOptions(List<string> columnNames)
         {
             var rawData = GetSystemOptionsConfig();
-            var parsed = this.ParseTable(rawData, "System Options", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "System Options", columnNames);
         }
 
         protected override List<string[]> LoadSmdrOptions(List<string> columnNames)
         {
             var rawData = GetSMDROptionsConfig();
-            var parsed = this.ParseTable(rawData, "SMDR Options", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "SMDR Options", columnNames);
         }
 
         protected override List<string[]> LoadLicenseInfo(List<string> columnNames)
@@ -880,64 +877,55 @@ namespace MiVBCommon.ConfigData
         protected override List<string[]> LoadUserConfig(List<string> columnNames)
         {
             var rawData = GetUserConfig();
-            var parsed = this.ParseTable(rawData, "User and Services Configuration", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "User and Services Configuration", columnNames);
         }
 
         protected override List<string[]> LoadDirectoryAssignment(List<string> columnNames)
         {
             var rawData = GetDirectoryAssignment();
-            var parsed = this.ParseTable(rawData, "Telephone Directory", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Telephone Directory", columnNames);
         }
 
         protected override List<string[]> LoadDIDs(List<string> columnNames)
         {
             var rawData = GetDIDs();
-            var parsed = this.ParseTable(rawData, "Direct Inward Dialing Service", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Direct Inward Dialing Service", columnNames);
         }
 
         protected override List<string[]> LoadCallForwardingProfiles(List<string> columnNames)
         {
             var rawData = GetCallFowardingProfiles();
-            var parsed = this.ParseTable(rawData, "Call Forwarding Profile", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Call Forwarding Profile", columnNames);
         }
 
         protected override List<string[]> LoadAgentList(List<string> columnNames)
         {
             var rawData = GetAgentIds();
-            var parsed = this.ParseTable(rawData, "ACD Agent IDs", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "ACD Agent IDs", columnNames);
         }
 
         protected override List<string[]> LoadTrunks(List<string> columnNames)
         {
             var rawData = GetTrunks();
-            var parsed = this.ParseTable(rawData, "Trunk Attributes", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Trunk Attributes", columnNames);
         }
 
         protected override List<string[]> LoadTrunkGroups(List<string> columnNames)
         {
             var rawData = GetTrunkGroups();
-            var parsed = this.ParseTable(rawData, "IP/XNET Trunk Groups", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "IP/XNET Trunk Groups", columnNames);
         }
 
         protected override List<string[]> LoadTrunkProfiles(List<string> columnNames)
         {
             var rawData = GetTrunkProfiles();
-            var parsed = this.ParseTable(rawData, "IP/XNET Trunk Profiles", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "IP/XNET Trunk Profiles", columnNames);
         }
 
         protected override List<string[]> LoadAcdPaths(List<string> columnNames)
         {
             var rawData = GetAcdPaths();
-            var parsed = this.ParseTable(rawData, "ACD Paths", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "ACD Paths", columnNames);
         }
 
         /// <summary>
@@ -947,148 +935,127 @@ namespace MiVBCommon.ConfigData
         protected override List<string[]> LoadPathOptions(List<string> columnNames)
         {
             var rawData = GetAcdPaths();
-            var parsed = this.ParseTable(rawData, "Path Options", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Path Options", columnNames);
         }
 
         protected override List<string[]> LoadSkillGroups(List<string> columnNames)
         {
             var rawData = GetSkillGroups();
-            var parsed = this.ParseTable(rawData, "ACD Agent Skill Groups", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "ACD Agent Skill Groups", columnNames);
         }
 
         protected override List<string[]> LoadExpressGroups(List<string> columnNames)
         {
             var rawData = GetExpressGroups();
-            var parsed = this.ParseTable(rawData, "ACD Express Groups", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "ACD Express Groups", columnNames);
         }
 
         protected override List<string[]> LoadHuntGroups(List<string> columnNames)
         {
             var rawData = GetHuntGroups();
-            var parsed = this.ParseTable(rawData, "Hunt Groups", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Hunt Groups", columnNames);
         }
 
         protected override List<string[]> LoadRingGroups(List<string> columnNames)
         {
             var rawData = GetRingGroups();
-            var parsed = this.ParseTable(rawData, "Ring Groups", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Ring Groups", columnNames);
         }
 
         protected override List<string[]> LoadPickupGroups(List<string> columnNames)
         {
             var rawData = GetPickupGroups();
-            var parsed = this.ParseTable(rawData, "Pickup Groups", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Pickup Groups", columnNames);
         }
 
         protected override List<string[]> LoadIPConsoles(List<string> columnNames)
         {
             var rawData = GetIPConsoles();
-            var parsed = this.ParseTable(rawData, "IP Consoles", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "IP Consoles", columnNames);
         }
 
         protected override List<string[]> LoadConsoleSoftkeys(List<string> columnNames)
         {
             var rawData = GetConsoleSoftkeys();
-            var parsed = this.ParseTable(rawData, "Console Softkeys", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Console Softkeys", columnNames);
         }
 
         protected override List<string[]> LoadSoftkeys(List<string> columnNames)
         {
             var rawData = GetConsoleSoftkeys();
-            var parsed = this.ParseTable(rawData, "Softkeys", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Softkeys", columnNames);
         }
 
         protected override List<string[]> LoadSkillGroupMembers(List<string> columnNames)
         {
             var rawData = GetSkillGroups();
-            var parsed = this.ParseTable(rawData, "ACD Agent Skill Group Members", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "ACD Agent Skill Group Members", columnNames);
         }
 
         protected override List<string[]> LoadExpressGroupMembers(List<string> columnNames)
         {
             var rawData = GetExpressGroups();
-            var parsed = this.ParseTable(rawData, "ACD Express Group Members", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "ACD Express Group Members", columnNames);
         }
 
         protected override List<string[]> LoadHuntGroupMembers(List<string> columnNames)
         {
             var rawData = GetHuntGroups();
-            var parsed = this.ParseTable(rawData, "Hunt Group Members", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Hunt Group Members", columnNames);
         }
 
         protected override List<string[]> LoadRingGroupMembers(List<string> columnNames)
         {
             var rawData = GetRingGroups();
-            var parsed = this.ParseTable(rawData, "Ring Group Members", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Ring Group Members", columnNames);
         }
 
         protected override List<string[]> LoadPickupGroupMembers(List<string> columnNames)
         {
             var rawData = GetPickupGroups();
-            var parsed = this.ParseTable(rawData, "Pickup Group Members", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Pickup Group Members", columnNames);
         }
 
         protected override List<string[]> LoadCallReroutingEntries(List<string> columnNames)
         {
             var rawData = GetCallReroutingEntries();
-            var parsed = this.ParseTable(rawData, "Call Rerouting", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Call Rerouting", columnNames);
         }
 
         protected override List<string[]> LoadCallReroutingAlwaysAltsEntries(List<string> columnNames)
         {
             var rawData = GetCallReroutingAlwaysAltsEntries();
-            var parsed = this.ParseTable(rawData, "Call Rerouting Always Alternatives", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Call Rerouting Always Alternatives", columnNames);
         }
 
         protected override List<string[]> LoadCallReroutingFirstAltsEntries(List<string> columnNames)
         {
             var rawData = GetCallReroutingFirstAltsEntries();
-            var parsed = this.ParseTable(rawData, "Call Rerouting First Alternatives", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Call Rerouting First Alternatives", columnNames);
         }
 
         protected override List<string[]> LoadCallReroutingSecondAltsEntries(List<string> columnNames)
         {
             var rawData = GetCallReroutingSecondAltsEntries();
-            var parsed = this.ParseTable(rawData, "Call Rerouting Second Alternatives", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Call Rerouting Second Alternatives", columnNames);
         }
 
         protected override List<string[]> LoadUserRoles(List<string> columnNames)
         {
             var rawData = GetUserRoles();
-            var parsed = this.ParseTable(rawData, "User Roles", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "User Roles", columnNames);
         }
 
         protected override List<string[]> LoadZones(List<string> columnNames)
         {
             var rawData = GetZones();
-            var parsed = this.ParseTable(rawData, "Network Zones", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Network Zones", columnNames);
         }
 
         protected override List<string[]> LoadClassOfService(List<string> columnNames)
         {
             var rawData = GetClassOfService();
-            var parsed = this.ParseTable(rawData, "Class of Service Options", columnNames);
-            return parsed;
+            return this.ParseTable(rawData, "Class of Service Options", columnNames);
         }
 
         /// <summary>

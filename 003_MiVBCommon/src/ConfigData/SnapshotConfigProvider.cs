@@ -605,9 +605,9 @@ namespace MiVBCommon.ConfigData
 				// for trunks, excluding TrunkCO alone still allows the lookup.
 				if (exclusions == null || participantTypes.Except(exclusions).Any())
 				{
-					result = (IConfigParticipant)(time.HasValue
+					result = time.HasValue
 						? GetConfigObjectAtTime<T>(participantId, time.Value)
-						: GetConfigObject<T>(participantId));
+						: GetConfigObject<T>(participantId);
 				}
 			}
 			return result;
