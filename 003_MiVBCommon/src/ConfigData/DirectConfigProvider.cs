@@ -8,7 +8,6 @@ using MiVBCommon.DataObjects;
 
 namespace MiVBCommon.ConfigData
 {
-    // File: DirectConfigProvider.cs
     public class DirectConfigProvider : IConfigProvider
     {
         private readonly IConfigData[] configData;

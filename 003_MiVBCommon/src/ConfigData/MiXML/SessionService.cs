@@ -130,9 +130,8 @@ lcZGruDmZccm9IhoHenyZcC4HYe8LK0y+cbIHwVqv62TXAA=
         {
             string versions;
             var response = client.Versions(sessionId, CommandId(), out versions);
-            // Only a result of zero counts as success. Any other value becomes the exception
-            // message.
-            if (response.result == 0)
+            // Any result other than success becomes the exception message.
+            if (response.result == Result1.MissRCSuccess)
             {
                 return versions;
             }
