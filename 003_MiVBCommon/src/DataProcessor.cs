@@ -1,7 +1,7 @@
 using AgentCommon;
 using AgentPluginCommon;
 using AgentPluginCommon.Utilities;
-using MIVBCommon.BulkInsert;
+using MiVBCommon.BulkInsert;
 using MiVBCommon.ConfigData;
 using MiVBCommon.DataObjects;
 using MiVBCommon.DataObjects.MiTAI;

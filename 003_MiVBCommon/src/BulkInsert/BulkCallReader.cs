@@ -5,7 +5,7 @@ using MiVBCommon;
 using MiVBCommon.DataObjects;
 using DataObjects = MiVBCommon.DataObjects;
 
-namespace MIVBCommon.BulkInsert
+namespace MiVBCommon.BulkInsert
 {
     /// <summary>
     /// Rebuilds call, participant, session and segment graphs from untracked queries, with
