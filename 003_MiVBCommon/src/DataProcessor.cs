@@ -130,7 +130,7 @@ namespace MiVBCommon
         public UtcDateTime? GetSMDRCutoffDate()
         {
             // Configuration is held in the single row with key 1 of the SMDR database.
-            var config = smdrDbHelper.GetRecord<SystemConfig>(1);
+            var config = smdrDbHelper.GetRecord<SystemConfig>(SystemConfig.ConfigId);
             UtcDateTime? smdrCutoffDate = null;
             if (config.SMDRCutoffDate != null)
             {

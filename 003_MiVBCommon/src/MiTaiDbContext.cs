@@ -14,7 +14,7 @@ namespace MiVBCommon
         /// points at a LocalDB instance. Because it goes through the single-argument base,
         /// auto-migration is enabled.
         /// </summary>
-        public MiTaiDbContext() : base(@"Server=(localdb)\MSSQLLocalDB;Database=CydetroMiTai;Integrated Security=true") { }
+        public MiTaiDbContext() : base(Constants.MiTaiLocalDBConnection) { }
         public MiTaiDbContext(string connectionString) : base(connectionString) { }
         public MiTaiDbContext(string connectionString, bool autoMigrate) : base(connectionString, autoMigrate) { }
         public MiTaiDbContext(DbConnection factory) : base(factory) { }

@@ -65,7 +65,7 @@ namespace MiVBCommon
             using (var context = smdr.GetContext())
             {
                 var credentials = new List<ServerCredentials>();
-                var systemConfig = context.Set<SystemConfig>().Find(1);
+                var systemConfig = context.Set<SystemConfig>().Find(SystemConfig.ConfigId);
 
                 if (!string.IsNullOrEmpty(systemConfig?.MiVBServerAddress) &&
                     !string.IsNullOrEmpty(systemConfig.MiVBUsername) &&
@@ -103,7 +103,7 @@ namespace MiVBCommon
             {
                 // These servers are used to get call and recording transfers. If one isn't available the call transfer information won't be available.
                 var credentials = new List<ServerCredentials>();
-                var systemConfig = context.Set<SystemConfig>().Find(1);
+                var systemConfig = context.Set<SystemConfig>().Find(SystemConfig.ConfigId);
                 if (!string.IsNullOrEmpty(systemConfig?.MiCollabServerAddress) &&
                     !string.IsNullOrEmpty(systemConfig.MiCollabUsername) &&
                     !string.IsNullOrEmpty(systemConfig.MiCollabPassword))
@@ -181,7 +181,7 @@ namespace MiVBCommon
         {
             using (var ctx = smdrDb.GetContext())
             {
-                var systemConfig = smdrDb.GetRecord<SystemConfig>(ctx, 1);
+                var systemConfig = smdrDb.GetRecord<SystemConfig>(ctx, SystemConfig.ConfigId);
                 if (systemConfig != null && !string.IsNullOrEmpty(systemConfig.ServerBlacklist))
                 {
                     var blacklist = systemConfig.ServerBlacklist.Split(',').Select(s => s.Trim());
@@ -264,7 +264,7 @@ namespace MiVBCommon
 
             using (var context = smdr.GetContext())
             {
-                var systemConfig = context.Set<SystemConfig>().Find(1);
+                var systemConfig = context.Set<SystemConfig>().Find(SystemConfig.ConfigId);
                 var miVBMixmlAddress = systemConfig?.MiXmlServiceAddress;
 
                 if (string.IsNullOrEmpty(miVBMixmlAddress))
@@ -345,10 +345,10 @@ namespace MiVBCommon
         /// <returns>Root Certificate of MiVB</returns>
         public static X509Certificate2 GetMiVBCertificate()
         {
-            var localSMDR = new DatabaseHelper<SMDRDbContext>(GetConnectionString(@"Server=(localdb)\MSSQLLocalDB;Database=CydetroSMDRProcessor;Integrated Security=true", "SMDRConnection"));
+            var localSMDR = new DatabaseHelper<SMDRDbContext>(GetConnectionString(Constants.SMDRLocalDBConnection, Constants.SMDRConnectionRegKey));
             using (var context = localSMDR.GetContext())
             {
-                var systemConfig = localSMDR.GetRecord<SystemConfig>(context, 1);
+                var systemConfig = localSMDR.GetRecord<SystemConfig>(context, SystemConfig.ConfigId);
                 if (systemConfig != null)
                 {
                     X509Certificate2 cert;

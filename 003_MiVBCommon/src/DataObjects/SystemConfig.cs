@@ -57,11 +57,9 @@ namespace MiVBCommon.DataObjects
             // beginning of 2020, in UTC.
             this.SMDRCutoffDate = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             this.CurrentSMDREventSchema = SMDREvent.CurrentSchemaVersion;
-            // The ACD and group report schema numbers are fixed literals here, not taken from the
-            // event classes.
-            this.CurrentACDEventSchema = 3;
+            this.CurrentACDEventSchema = ACDEvent.CurrentSchemaVersion;
             this.CurrentPathReportEventSchema = PathReportEvent.CurrentSchemaVersion;
-            this.CurrentGroupReportEventSchema = 1;
+            this.CurrentGroupReportEventSchema = GroupReportEvent.CurrentSchemaVersion;
         }
     }
 }
