@@ -170,14 +170,12 @@ namespace MiVBCommon
 
         public static CallParticipant GetParticipant(Call call, string participantId)
         {
-            CallParticipant participant = call.Participants.Find(p => p.Id == participantId);
-            return participant;
+            return call.Participants.Find(p => p.Id == participantId);
         }
 
         public static Session GetLastOpenSession(CallParticipant participant)
         {
-            var session = participant.Sessions.LastOrDefault(s => s.NextSession == null && !s.Closed);
-            return session;
+            return participant.Sessions.LastOrDefault(s => s.NextSession == null && !s.Closed);
         }
         
         public static Session GetLastOpenSession(Call call)
@@ -317,14 +315,13 @@ namespace MiVBCommon
         public static Segment CreateCallSegment(int segId, UtcDateTime startTime, UtcDateTime endTime, SegmentType segmentType)
         {
             // Segment(null) gives the segment its own id; the plain constructor would leave it empty.
-            Segment newSegment = new Segment(null)
+            return new Segment(null)
             {
                 SegmentIndex = segId,
                 SegmentStartTime = startTime.Value,
                 SegmentEndTime = Util.MaxDate(startTime, endTime).Value,
                 SegmentType = segmentType,
             };
-            return newSegment;
         }
         
         public static Segment CreateOrUpdateSegment(Session session, UtcDateTime startTime, UtcDateTime endTime, SegmentType segmentType, Segment newSegment)
@@ -454,8 +451,7 @@ namespace MiVBCommon
 
         public static Segment GetSegment(Session session, UtcDateTime startTime)
         {
-            var segment = session.Segments.Find(s => s.SegmentStartTime <= startTime && s.SegmentEndTime >= startTime);
-            return segment;
+            return session.Segments.Find(s => s.SegmentStartTime <= startTime && s.SegmentEndTime >= startTime);
         }
         
         /// <summary>
@@ -496,8 +492,7 @@ namespace MiVBCommon
                 return null;
 
             //For Statistical Extraction reporting, we need the total session time to not have decimal places.
-            var returnedDuration = Math.Round(duration.Value);
-            return returnedDuration;
+            return Math.Round(duration.Value);
         }
         
         public static bool IsHandleSegment(SegmentType segmentType)

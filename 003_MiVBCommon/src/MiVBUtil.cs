@@ -357,8 +357,7 @@ namespace MiVBCommon
                     GetCertificateInfo(systemConfig.MiVBServerAddress, 5320, out cert, out chain);
                     if (cert != null)
                     {
-                        var rootCert = GetRootCert(cert, chain);
-                        return rootCert;
+                        return GetRootCert(cert, chain);
                     }
                 }
             }

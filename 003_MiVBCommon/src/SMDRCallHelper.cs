@@ -192,7 +192,7 @@ namespace MiVBCommon
 
     public static Segment CopySegmentFromACD(ACDEvent acdEvent, Segment segment, SegmentType segmentType)
     {
-      var acdSegment = new Segment(null)
+      return new Segment(null)
       {
         Session = segment.Session,
         SegmentIndex = segment.SegmentIndex + 1,
@@ -202,7 +202,6 @@ namespace MiVBCommon
         NextSegment = segment.NextSegment,
         PreviousSegment = segment
       };
-      return acdSegment;
     }
 
     public static IEnumerable<ACDEvent> GetACDEventsForSession(IEnumerable<ACDEvent> events, Session session)
@@ -272,10 +271,9 @@ namespace MiVBCommon
         }
         if (direction != null)
         {
-          var d = direction;
           // Direction is only ever upgraded to Outbound, never reset. Once any event marks the
           // session outbound, it stays outbound.
-          if (d == Direction.Outbound)
+          if (direction == Direction.Outbound)
           {
             session.Direction = Direction.Outbound;
           }
