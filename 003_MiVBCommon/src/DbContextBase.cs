@@ -27,7 +27,7 @@ namespace MiVBCommon
         /// A context built from an existing connection never registers the auto-migration
         /// initializer.
         /// </summary>
-        public DbContextBase(DbConnection factory) : base(factory)
+        public DbContextBase(DbConnection connection) : base(connection)
         {
             InitDefaults(false);
         }
@@ -63,7 +63,7 @@ namespace MiVBCommon
 
         public DbContextBase(string connectionString) : base(connectionString) { }
         public DbContextBase(DbConnection connection, bool contextOwnsConnection) : base(connection, contextOwnsConnection) { }
-        public DbContextBase(DbConnection factory) : base(factory, true) { }
+        public DbContextBase(DbConnection connection) : base(connection, true) { }
 
         public DbContext GetSubContext()
         {

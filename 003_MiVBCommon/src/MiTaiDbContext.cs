@@ -17,7 +17,7 @@ namespace MiVBCommon
         public MiTaiDbContext() : base(Constants.MiTaiLocalDBConnection) { }
         public MiTaiDbContext(string connectionString) : base(connectionString) { }
         public MiTaiDbContext(string connectionString, bool autoMigrate) : base(connectionString, autoMigrate) { }
-        public MiTaiDbContext(DbConnection factory) : base(factory) { }
+        public MiTaiDbContext(DbConnection connection) : base(connection) { }
         public MiTaiDbContext(DbConnection connection, bool autoMigrate, bool contextOwnsConnection) : base(connection, autoMigrate, contextOwnsConnection) { }
    
     }

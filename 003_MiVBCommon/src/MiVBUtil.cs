@@ -118,8 +118,8 @@ namespace MiVBCommon
                         !string.IsNullOrEmpty(connectionInfo.MiCollabUsername) &&
                         !string.IsNullOrEmpty(connectionInfo.MiCollabPassword))
                 {
-                    var microllabServers = connectionInfo.MiCollabServer.Split(',');
-                    foreach (var server in microllabServers)
+                    var micollabServers = connectionInfo.MiCollabServer.Split(',');
+                    foreach (var server in micollabServers)
                     {
                         credentials.Add(new ServerCredentials { Address = server.Trim(), Username = connectionInfo.MiCollabUsername, Password = connectionInfo.MiCollabPassword });
                     }

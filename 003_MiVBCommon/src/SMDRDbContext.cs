@@ -24,7 +24,7 @@ namespace MiVBCommon
         public SMDRDbContext() : base(Constants.SMDRLocalDBConnection) { }
         public SMDRDbContext(string connectionString) : base(connectionString) { }
         public SMDRDbContext(string connectionString, bool autoMigrate) : base(connectionString, autoMigrate) { }
-        public SMDRDbContext(DbConnection factory) : base(factory) { }
+        public SMDRDbContext(DbConnection connection) : base(connection) { }
         public SMDRDbContext(DbConnection connection, bool contextOwnsConnection) : base(connection, false, contextOwnsConnection) { }
         public SMDRDbContext(DbConnection connection, bool autoMigrate, bool contextOwnsConnection) : base(connection, autoMigrate, contextOwnsConnection) { }
     }

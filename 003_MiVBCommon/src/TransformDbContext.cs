@@ -21,7 +21,7 @@ namespace MiVBCommon
         public TransformDbContext() : base(Constants.TransformLocalDBConnection) { }
         public TransformDbContext(string connectionString) : base(connectionString) { }
         public TransformDbContext(string connectionString, bool autoMigrate) : base(connectionString, autoMigrate) { }
-        public TransformDbContext(DbConnection factory) : base(factory) { }
+        public TransformDbContext(DbConnection connection) : base(connection) { }
         public TransformDbContext(DbConnection connection, bool contextOwnsConnection) : base(connection, false, contextOwnsConnection) { }
         public TransformDbContext(DbConnection connection, bool autoMigrate, bool contextOwnsConnection) : base(connection, autoMigrate, contextOwnsConnection) { }
 
