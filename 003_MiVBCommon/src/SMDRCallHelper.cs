@@ -593,7 +593,7 @@ namespace MiVBCommon
     {
       foreach (SMDREvent ev in smdrEventsWithoutIdentifier)
       {
-        Tuple<SMDRCall, System.Collections.Generic.HashSet<ParticipantInfo>> bestMatch = null;
+        Tuple<SMDRCall, HashSet<ParticipantInfo>> bestMatch = null;
         var smdrStart = GetSMDREventStart(ev);
         var smdrEnd = GetSMDREventEnd(ev);
         foreach (SMDRCall sc in smdrCalls.Calls.Values)
@@ -601,7 +601,7 @@ namespace MiVBCommon
           // Check whether there is any overlap at all between the current call and the event being looked at
           if (sc.StartTime <= smdrEnd && sc.EndTime >= smdrStart)
           {
-            System.Collections.Generic.HashSet<ParticipantInfo> commonParticipants;
+            HashSet<ParticipantInfo> commonParticipants;
             if (HasCommonParticipants(sc, ev, out commonParticipants, configProvider))
             {
               if (IsBetterMatch(bestMatch, sc, commonParticipants, ev))
@@ -627,7 +627,7 @@ namespace MiVBCommon
       }
     }
 
-    private static bool HasCommonParticipants(SMDRCall sc, SMDREvent ev, out System.Collections.Generic.HashSet<ParticipantInfo> commonParticipants, IConfigProvider configProvider)
+    private static bool HasCommonParticipants(SMDRCall sc, SMDREvent ev, out HashSet<ParticipantInfo> commonParticipants, IConfigProvider configProvider)
     {
       // Only the ParticipantInfo half of each tuple is compared, so the same party seen as calling
       // on one event and called on another still counts as shared. The intersection relies on
@@ -637,7 +637,7 @@ namespace MiVBCommon
       // the lookups. The cache is not refreshed when events are added to the call afterwards.
       if (sc.ParticipantInfo == null)
       {
-        var allParticipants = new System.Collections.Generic.HashSet<ParticipantInfo>();
+        var allParticipants = new HashSet<ParticipantInfo>();
         foreach (SMDREvent smdrEv in sc.SMDREvents)
         {
           allParticipants.UnionWith(GetParticipants(configProvider, smdrEv).Select(p => p.Item1));
@@ -651,13 +651,13 @@ namespace MiVBCommon
       {
         // Copy the cached list, because IntersectWith below changes the set in place and would
         // otherwise shrink the cache.
-        commonParticipants = new System.Collections.Generic.HashSet<ParticipantInfo>(sc.ParticipantInfo);
+        commonParticipants = new HashSet<ParticipantInfo>(sc.ParticipantInfo);
       }
       commonParticipants.IntersectWith(participants);
       return commonParticipants.Any();
     }
 
-    private static bool IsBetterMatch(Tuple<SMDRCall, System.Collections.Generic.HashSet<ParticipantInfo>> bestMatch, SMDRCall sc, System.Collections.Generic.HashSet<ParticipantInfo> commonParticipants, SMDREvent ev)
+    private static bool IsBetterMatch(Tuple<SMDRCall, HashSet<ParticipantInfo>> bestMatch, SMDRCall sc, HashSet<ParticipantInfo> commonParticipants, SMDREvent ev)
     {
       // A call qualifies only if at least one shared participant is neither a group nor a path.
       // Those are shared by many unrelated calls, so an overlap on them alone is too weak to
