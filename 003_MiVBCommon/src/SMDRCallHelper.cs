@@ -672,11 +672,11 @@ namespace MiVBCommon
       // start/end gaps. For example, ev running 10:00:00–10:02:00 against an event running
       // 10:01:30–10:05:00 scores 30 seconds (ev end to its start). A tie keeps the earlier best
       // match because the comparison is strict.
-      double min = call.SMDREvents.Min(e => GetTimeDifferencesMin(ev, e).Min());
-      return sc.SMDREvents.Min(e => GetTimeDifferencesMin(ev, e).Min()) < min;
+      double min = call.SMDREvents.Min(e => GetTimeDifferences(ev, e).Min());
+      return sc.SMDREvents.Min(e => GetTimeDifferences(ev, e).Min()) < min;
     }
 
-    private static IEnumerable<double> GetTimeDifferencesMin(SMDREvent ev1, SMDREvent ev2)
+    private static IEnumerable<double> GetTimeDifferences(SMDREvent ev1, SMDREvent ev2)
     {
       var ev1Start = GetSMDREventStart(ev1);
       var ev2Start = GetSMDREventStart(ev2);
