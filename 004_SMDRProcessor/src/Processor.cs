@@ -689,9 +689,9 @@ namespace SMDRProcessor
                     smdrDb.InsertRecord(dbCtx, smdrEvent);
                     dbCtx.SaveChanges();
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    logger.ErrorFormat("Unable to store SMDR Event: {0}\r\n{1}", eventStr, ex2.ToString());
+                    logger.ErrorFormat("Unable to store SMDR Event: {0}\r\n{1}", eventStr, ex.ToString());
                 }
             }
         }
@@ -728,10 +728,10 @@ namespace SMDRProcessor
 
                     if (server != null)
                     {
-                        // The name reads backwards: this is true when the server had no offset
-                        // before this heartbeat, so the branch below runs only on the first offset
-                        // ever obtained, connecting SMDR and draining the cache once.
-                        bool hadTimeOffset = !server.TimeOffset.HasValue;
+                        // True when the server had no offset before this heartbeat, so the branch
+                        // below runs only on the first offset ever obtained, connecting SMDR and
+                        // draining the cache once.
+                        bool hadNoTimeOffset = !server.TimeOffset.HasValue;
 
                         // Update Time Offset For the Server
                         long? timeOffsetMins = MiVBUtil.GetTimeOffset(ACDEvent.GetHeartBeatDateTime(eventStr));
@@ -747,7 +747,7 @@ namespace SMDRProcessor
                         smdrDb.UpsertRecord(server);
 
                         // Check for Initial Offset Update
-                        if (hadTimeOffset && timeOffsetMins.HasValue)
+                        if (hadNoTimeOffset && timeOffsetMins.HasValue)
                         {
                             logger.InfoFormat("Obtained initial time offset for {0}:{1} starting SMDR client", server.ServerAddress, server.TimeOffset.ToString());
 
