@@ -70,7 +70,7 @@ namespace SMDRProcessor
             // Update the system config to reflect the server name
             logger.InfoFormat("Updating System Config to {0}", Environment.MachineName);
 
-            var sysConfig = smdrDb.GetRecord<MiVBCommon.DataObjects.SystemConfig>(SystemConfig.ConfigId);
+            var sysConfig = smdrDb.GetRecord<SystemConfig>(SystemConfig.ConfigId);
 
             if (sysConfig == null)
             {
@@ -194,9 +194,7 @@ namespace SMDRProcessor
 
             using (SMDRDbContext dbCtx = smdrDb.GetContext())
             {
-                var servers = smdrDb.GetRecords<Server>(dbCtx);
-
-                foreach (var server in servers)
+                foreach (var server in smdrDb.GetRecords<Server>(dbCtx))
                 {
                     smdrServerAddresses.Add(new DataObjects.ServerAddress(server.ServerAddress, defaultSMDRServerPort));
                     acdServerAddresses.Add(new DataObjects.ServerAddress(server.ServerAddress, defaultACDEventPort));
@@ -513,8 +511,7 @@ namespace SMDRProcessor
                 // Update the Schema Version
                 using (var dbCtx = smdrDb.GetContext())
                 {
-                    var config = smdrDb.GetRecord<SystemConfig>(dbCtx, SystemConfig.ConfigId);
-                    updateSystemSchema(config, schemaVersion);
+                    updateSystemSchema(smdrDb.GetRecord<SystemConfig>(dbCtx, SystemConfig.ConfigId), schemaVersion);
                     dbCtx.SaveChanges();
                 }
 
@@ -673,9 +670,7 @@ namespace SMDRProcessor
                     // Store Bad Record
                     logger.ErrorFormat("Unable to parse SMDR Event: {0}\r\n{1}", eventStr, ex.ToString());
 
-                    var record = new BadSMDREvent(serverAddress, eventStr, ex.ToString(), DateTime.Now, GetServerTimeOffset(serverAddress));
-
-                    smdrDb.InsertRecord(dbCtx, record);
+                    smdrDb.InsertRecord(dbCtx, new BadSMDREvent(serverAddress, eventStr, ex.ToString(), DateTime.Now, GetServerTimeOffset(serverAddress)));
                     dbCtx.SaveChanges();
                     return;
                 }
@@ -791,16 +786,13 @@ namespace SMDRProcessor
                             switch (eventType)
                             {
                                 case ACDEventType.GroupReport:
-                                    var groupEvent = new GroupReportEvent(rawEvent);
-                                    smdrDb.InsertRecord(dbCtx, groupEvent);
+                                    smdrDb.InsertRecord(dbCtx, new GroupReportEvent(rawEvent));
                                     break;
                                 case ACDEventType.PathReport:
-                                    var pathEvent = new PathReportEvent(rawEvent);
-                                    smdrDb.InsertRecord(dbCtx, pathEvent);
+                                    smdrDb.InsertRecord(dbCtx, new PathReportEvent(rawEvent));
                                     break;
                                 default:
-                                    var acdEvent = new ACDEvent(rawEvent);
-                                    smdrDb.InsertRecord(dbCtx, acdEvent);
+                                    smdrDb.InsertRecord(dbCtx, new ACDEvent(rawEvent));
                                     break;
                             }
 
