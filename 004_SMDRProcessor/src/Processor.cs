@@ -911,17 +911,16 @@ namespace SMDRProcessor
                     ConnectSMDR();
                     ConnectACD();
 
-                    // The 300000 ms wait is split into 1000 ms sleeps (migrationBatchSize is
-                    // reused as the step) so cancellation is noticed within about a second, 300
-                    // checks per cycle.
-                    for (int i = 0; i < serverCheckInterval; i += migrationBatchSize)
+                    // The 300000 ms wait is split into 1000 ms sleeps so cancellation is noticed
+                    // within about a second, 300 checks per cycle.
+                    for (int i = 0; i < serverCheckInterval; i += 1000)
                     {
                         if (token.IsCancellationRequested)
                         {
                             return;
                         }
 
-                        Thread.Sleep(migrationBatchSize);
+                        Thread.Sleep(1000);
                     }
                 }
                 catch (OperationCanceledException)
