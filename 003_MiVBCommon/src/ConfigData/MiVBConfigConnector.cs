@@ -135,11 +135,7 @@ namespace MiVBCommon.ConfigData
         private TimingTracker GetTimingTracker(string name)
         {
             // Creates trackers on first use, so the timing log only lists steps that actually ran.
-            if (!timingTrackers.ContainsKey(name))
-            {
-                timingTrackers.TryAdd(name, new TimingTracker());
-            }
-            return timingTrackers[name];
+            return timingTrackers.GetOrAdd(name, _ => new TimingTracker());
         }
 
         /// <summary>
